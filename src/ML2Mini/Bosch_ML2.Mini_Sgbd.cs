@@ -1,0 +1,624 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using CarExchangeStorageLib;
+using ScriptAPILib;
+using ML2Mini.Properties;
+using DeviceLib;
+using StringTable = StringResources.StringTable;
+
+namespace ML2Mini
+{
+    using SGBD = BlockLib.SegmentList;
+    using SGBDService = ContextLib.ExchangeScriptWriter;
+    using Jobs = ExchangeModel.EntryRegistry;
+
+    internal class ProtocolSequenceHelper : ECUHelper
+    {
+        #region internal
+
+        private object host;
+        private object protocol;
+        private object config;
+        private uint originalSize;
+        private uint eraseSize;
+        private uint repairSize;
+        private uint originalOffset;
+        private uint eraseOffset;
+        private uint downloadOffset;
+        private uint downloadSize2;
+        private uint downloadedSize;
+        private uint downloadSize;
+
+        /// <summary>
+        /// Only reading and writing are offered. A new array is returned on every access.
+        /// </summary>
+        public override ECUFunctions[] ecuFunctions
+        {
+            get
+            {
+                return new ECUFunctions[] { ECUFunctions.Read, ECUFunctions.Write };
+            }
+        }
+
+        /// <summary>
+        /// Standard, CAN and repair data are shared across unit types: M74_5, M75 and Mikas12 use
+        /// the standard data, and M74_5_CAN and M86_Protect use the CAN data. Any type not listed
+        /// yields null.
+        /// </summary>
+        public override string GetProtocolData()
+        {
+            switch (ecuType)
+            {
+                case ECUType.M74_5:
+                    return (string)GetStandardProtocolData();
+                case ECUType.M74_5_CAN:
+                    return (string)GetCanProtocolData();
+                case ECUType.M74_5_Repair:
+                    return (string)GetRepairProtocolData();
+                case ECUType.M75:
+                    return (string)GetStandardProtocolData();
+                case ECUType.M75_Repair:
+                    return (string)GetRepairProtocolData();
+                case ECUType.Mikas12:
+                    return (string)GetStandardProtocolData();
+                case ECUType.Mikas12_Repair:
+                    return (string)GetRepairProtocolData();
+                case ECUType.M86_Protect:
+                    return (string)GetCanProtocolData();
+                case ECUType.M86_Protect_Repair:
+                    return (string)GetRepairProtocolData();
+                default:
+                    return null;
+            }
+        }
+
+        #region read
+
+        /// <summary>
+        /// Sends the setup commands and asks the user to confirm the check list. It then builds one
+        /// storage with read blocks of at most 4096 bytes.
+        /// </summary>
+        public override bool GenerateReadSequence(ref List<IExchangeStorage> res, object fileName)
+        {
+            CoScriptUtilities scriptUtilities;
+            uint[] timeouts, waitTimes;
+            string[] waitMessages;
+            string result;
+            bool sgbdPackage;
+
+            // A null list fails before any command is sent to the protocol.
+            if (res == null)
+                return false;
+
+            SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), true);
+            SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), true);
+            UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), 0);
+            SetTransferFlags(protocol, true, true);
+            SetStatusMessage(protocol, StringTable.v5iW8viqq5(4662), true, false);
+
+            sgbdPackage = false;
+            waitTimes = null;
+            waitMessages = ((TableRegistry)protocol).iZvkNJuqQS(ref sgbdPackage, ref waitTimes);
+
+            // Both variants total 100. A package splits the same budget into two steps, 70 and 30.
+            timeouts = new uint[] { 100 };
+            if (sgbdPackage)
+                timeouts = new uint[] { 70, 30 };
+
+            scriptUtilities = new CoScriptUtilitiesClass();
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.v5iW8viqq5(222), StringTable.v5iW8viqq5(268), timeouts, waitMessages, waitTimes, true, StringTable.v5iW8viqq5(348));
+            // The dialog's result is split on '|', and each piece goes to the protocol as a
+            // separate line.
+            AddLines(protocol, SplitString(result, new char[] { '|' }));
+
+            return GenerateReadSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.v5iW8viqq5(64), 4096);
+        }
+
+        private bool GenerateReadSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxReadBlock)
+        {
+            SGBD result;
+            List<Jobs.EntryRecord> streamCache;
+            IExchangeStorage storage;
+            uint RAMBlock, blockSize, currentAddress;
+            string s;
+            int count;
+
+            result = null;
+            streamCache = null;
+
+            // Read streams
+            ml2sgbd.qT7WADFGit(memoryName, fileName, out result, out streamCache);
+
+            // When the memory yields neither segments nor stream groups, nothing is added to res
+            // and the call still counts as success.
+            if (GetSegmentCount(result.Segments) <= 0 && GetGroupCount(streamCache) <= 0)
+                return true;
+
+            // Create blocks
+            storage = new CoExchangeStorageClass();
+            // The storage is added to res before any script line is written. A false return
+            // therefore leaves a partly filled storage in the list.
+            res.Add(storage);
+            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(354)))
+                return false;
+
+            if (GetSegmentCount(result.Segments) > 0)
+            {
+                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(450))))
+                    return false;
+
+                foreach (SGBD.Segment bank in result.Segments)
+                {
+                    currentAddress = 0;
+
+                    // The read job sizes each block by maxReadBlock, 4096 from
+                    // GenerateReadSequence. Example: a 10000-byte bank becomes blocks at Start,
+                    // Start+4096 and Start+8192, of sizes 4096, 4096 and 1808.
+                    while (currentAddress < bank.Length)
+                    {
+                        RAMBlock = bank.Start + currentAddress;
+
+                        blockSize = (bank.Length - currentAddress) < maxReadBlock ? (bank.Length - currentAddress) : maxReadBlock;
+
+                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(476), memoryName, StringTable.v5iW8viqq5(508)), RAMBlock, blockSize)))
+                            return false;
+
+                        currentAddress += blockSize;
+                    }
+                }
+            }
+
+            if (GetGroupCount(streamCache) > 0)
+            {
+                foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
+                {
+                    s = StringTable.v5iW8viqq5(598);
+                    // The item index restarts at 0 for every stream group. Each group's text
+                    // starts again from the same prefix.
+                    count = 0;
+
+                    foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
+                    {
+                        s = (string)AppendText(s, FormatMessageArgs(StringTable.v5iW8viqq5(4806), new object[] { count, streams.Start, streams.Length, streams.Offset }));
+                        count++;
+                    }
+                    if (!ValidateStorage(host, storage, BuildMessageText(s, FormatMessageArgs(JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(1182)), new object[0]), ReplaceText(streamCacheEntry.ResolvedPath, StringTable.v5iW8viqq5(1512), StringTable.v5iW8viqq5(1518)), StringTable.v5iW8viqq5(1526))))
+                        return false;
+                }
+            }
+
+            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(1580)))
+                return false;
+
+            return true;
+        }
+        #endregion
+        #region write
+
+        /// <summary>
+        /// Checks the file length against the known sizes before anything is emitted. It then
+        /// builds flash blocks of up to 32768 bytes and RAM blocks of up to 4096 bytes.
+        /// </summary>
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> res, byte[] buffer, object fileName)
+        {
+            string result;
+            long fileSize;
+            uint blockSize;
+            CoScriptUtilities scriptUtilities;
+            uint[] timeouts, waitTimes;
+            string[] waitMessages;
+            bool sgbdPackage;
+
+            // A null list fails before any command or size check.
+            if (res == null)
+                return false;
+
+            // Repair types send the two commands with true, the others with false. An unknown type
+            // returns false before the file is touched.
+            switch (ecuType)
+            {
+                case ECUType.M74_5:
+                case ECUType.M74_5_CAN:
+                case ECUType.M75:
+                case ECUType.Mikas12:
+                case ECUType.M86_Protect:
+                    SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), false);
+                    SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), false);
+                    break;
+
+                case ECUType.M74_5_Repair:
+                case ECUType.M75_Repair:
+                case ECUType.Mikas12_Repair:
+                case ECUType.M86_Protect_Repair:
+                    SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), true);
+                    SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), true);
+                    break;
+
+                default:
+                    return false;
+            }
+
+            // FileInfo.Length throws FileNotFoundException if the file does not exist.
+            fileSize = GetFileLength(new FileInfo((string)fileName));
+
+            switch (ecuType)
+            {
+                case ECUType.M74_5:
+                case ECUType.M74_5_CAN:
+                case ECUType.M74_5_Repair:
+                    // Only the M74_5 family is clamped here. The other types keep the raw file
+                    // length for the size match below.
+                    if (fileSize > originalSize)
+                    {
+                        ShowMessageBox(FormatMessage(StringTable.v5iW8viqq5(9652), fileSize, originalSize));
+                        // After clamping to originalSize the value is checked again. The second
+                        // test can therefore also match a clamped length.
+                        fileSize = originalSize;
+                    }
+                    // A file whose length equals the two download sizes added together is cut down
+                    // to downloadSize alone.
+                    if (fileSize == downloadSize + downloadSize2)
+                    {
+                        ShowMessageBox(FormatMessage(StringTable.v5iW8viqq5(9652), fileSize, downloadSize));
+                        fileSize = downloadSize;
+                    }
+                    break;
+            }
+
+            SetTransferFlags(protocol, false, false);
+            blockSize = GetBlockSize(protocol, StringTable.v5iW8viqq5(64));
+
+            // The branches are tried in this order. A file whose length equals both originalSize
+            // and blockSize takes the first branch.
+            if (fileSize == originalSize)
+            {
+                SetStatusMessage(protocol, StringTable.v5iW8viqq5(64), true, true);
+                SetStatusMessage(protocol, StringTable.v5iW8viqq5(116), true, false);
+                UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), downloadedSize - eraseSize);
+            }
+            else if (fileSize == blockSize)
+            {
+                SetStatusMessage(protocol, StringTable.v5iW8viqq5(64), true, true);
+            }
+            else if (fileSize == downloadSize)
+            {
+                SetStatusMessage(protocol, StringTable.v5iW8viqq5(116), true, true);
+                UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), 0);
+            }
+            else
+            {
+                ShowMessageBox(FormatTemplate(StringTable.v5iW8viqq5(9746), originalSize, blockSize, downloadSize));
+                return false;
+            }
+
+            sgbdPackage = false;
+            waitTimes = null;
+            waitMessages = ((TableRegistry)protocol).iZvkNJuqQS(ref sgbdPackage, ref waitTimes);
+
+            // Same timeout split as on read: one step of 100, or 70 and 30 when a package was
+            // reported.
+            timeouts = new uint[] { 100 };
+            if (sgbdPackage)
+                timeouts = new uint[] { 70, 30 };
+
+            scriptUtilities = new CoScriptUtilitiesClass();
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.v5iW8viqq5(1832), StringTable.v5iW8viqq5(1878), timeouts, waitMessages, waitTimes, true, StringTable.v5iW8viqq5(348));
+            // Same as on read: the dialog text is split on '|' and passed on line by line.
+            AddLines(protocol, SplitString(result, new char[] { '|' }));
+
+            return GenerateWriteSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.v5iW8viqq5(64), 32768, 4096);
+        }
+
+        private bool GenerateWriteSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxWriteBlock, uint maxRAMWriteBlock)
+        {
+            SGBD result;
+            List<Jobs.EntryRecord> streamCache;
+            IExchangeStorage storage;
+            uint RAMBlock, flashBlock, blockSize, currentAddress;
+
+            result = null;
+            streamCache = null;
+
+            // Read streams
+            ml2sgbd.qT7WADFGit(memoryName, fileName, out result, out streamCache);
+
+            // As on read, an empty memory description adds no storage and returns true.
+            if (GetSegmentCount(result.Segments) <= 0 && GetGroupCount(streamCache) <= 0)
+                return true;
+
+            // Create blocks
+            storage = new CoExchangeStorageClass();
+            // The storage is added before validation, so on failure res keeps the partial storage.
+            res.Add(storage);
+            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(354)))
+                return false;
+
+            // On write, stream groups are emitted before the segment blocks. The read sequence
+            // does it the other way round, segments first.
+            if (GetGroupCount(streamCache) > 0)
+            {
+                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(450))))
+                    return false;
+
+                foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
+                {
+                    foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
+                    {
+                        if (!ValidateStorage(host, storage, FormatMessageArgs(JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(1960)), new object[] { ReplaceText(streamCacheEntry.Key, StringTable.v5iW8viqq5(1512), StringTable.v5iW8viqq5(1518)), streams.Offset, streams.Length, streams.Start })))
+                            return false;
+                    }
+                }
+            }
+
+            if (GetSegmentCount(result.Segments) > 0)
+            {
+                // This fixed address and length entry goes out once, ahead of all per-bank blocks.
+                // It appears only when there is at least one segment.
+                if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2300), memoryName, StringTable.v5iW8viqq5(508)), 12586752, 128)))
+                    return false;
+
+                foreach (SGBD.Segment bank in result.Segments)
+                {
+                    // A maxWriteBlock of zero skips only the flash pass. The RAM pass below always
+                    // runs for every bank.
+                    if (maxWriteBlock > 0)
+                    {
+                        currentAddress = 0;
+
+                        while (currentAddress < bank.Length)
+                        {
+                            flashBlock = bank.Start + currentAddress;
+
+                            // Example for the flash pass with maxWriteBlock 32768: a 70000-byte
+                            // bank gives blocks of 32768, 32768 and 4464 bytes, each starting at
+                            // bank.Start plus the running offset.
+                            blockSize = (bank.Length - currentAddress) < maxWriteBlock ? (bank.Length - currentAddress) : maxWriteBlock;
+
+                            if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2300), memoryName, StringTable.v5iW8viqq5(508)), flashBlock, blockSize)))
+                                return false;
+
+                            currentAddress += blockSize;
+                        }
+                    }
+
+                    currentAddress = 0;
+
+                    while (currentAddress < bank.Length)
+                    {
+                        RAMBlock = bank.Start + currentAddress;
+
+                        // The RAM pass splits the same bank again, this time in blocks of
+                        // maxRAMWriteBlock (4096 from GenerateWriteSequence). So a 70000-byte bank
+                        // yields 17 full blocks and one of 368 bytes.
+                        blockSize = (bank.Length - currentAddress) < maxRAMWriteBlock ? (bank.Length - currentAddress) : maxRAMWriteBlock;
+
+                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2334), memoryName, StringTable.v5iW8viqq5(508)), RAMBlock, blockSize)))
+                            return false;
+
+                        currentAddress += blockSize;
+                    }
+                }
+            }
+
+            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(1580)))
+                return false;
+
+            return true;
+        }
+        #endregion
+        #endregion
+
+        internal static void HandleErrorEvent(object sender, object args)
+        {
+            ((ECUHelper)sender).FireOnError((ML2Mini.ErrorEventArgs)args);
+        }
+
+        internal static object GetStandardProtocolData()
+        {
+            return Resources.Te5dbA1o9();
+        }
+
+        internal static object GetCanProtocolData()
+        {
+            return Resources.UV32lrots();
+        }
+
+        internal static object GetRepairProtocolData()
+        {
+            return Resources.RicYGHMax();
+        }
+
+        internal static object GetManagerProtocol(object manager)
+        {
+            return ((CarAPILib.IProtocolManager)manager).Protocol;
+        }
+
+        internal static object GetProtocolScript(object protocolObject)
+        {
+            return ((ECUConfiguratorLib.IProtocol)protocolObject).Script;
+        }
+
+        internal static object GetScriptHost(object script)
+        {
+            return ((ECUConfiguratorLib.IScript)script).ScriptHost;
+        }
+
+        /// <summary>
+        /// string.Concat treats a null part as an empty string.
+        /// </summary>
+        internal static object JoinPathParts(object first, object second, object third)
+        {
+            return string.Concat((string)first, (string)second, (string)third);
+        }
+
+        internal static object EvaluateScript(object scriptHost, object expression, double timeout)
+        {
+            return ((ScriptAPILib.IScriptHost)scriptHost).Evaluate((string)expression, timeout);
+        }
+
+        internal static object ParseXmlDocument(object text)
+        {
+            return System.Xml.Linq.XDocument.Parse((string)text);
+        }
+
+        internal static object GetXmlRoot(object document)
+        {
+            return ((System.Xml.Linq.XDocument)document).Root;
+        }
+
+        internal static object ToXName(object name)
+        {
+            return (System.Xml.Linq.XName)(string)name;
+        }
+
+        internal static object GetXmlAttribute(object element, object name)
+        {
+            return ((System.Xml.Linq.XElement)element).Attribute((System.Xml.Linq.XName)name);
+        }
+
+        internal static object GetAttributeValue(object attribute)
+        {
+            return ((System.Xml.Linq.XAttribute)attribute).Value;
+        }
+
+        /// <summary>
+        /// Convert.ToUInt32 accepts only bases 2, 8, 10 and 16. It throws on text that is invalid
+        /// in that base or too large for a uint.
+        /// </summary>
+        internal static uint ParseHexUInt(object text, int fromBase)
+        {
+            return Convert.ToUInt32((string)text, fromBase);
+        }
+
+        internal static bool AreStringsEqual(object first, object second)
+        {
+            return (string)first == (string)second;
+        }
+
+        internal static void AppendLogMessage(object registry, object message)
+        {
+            ((TableRegistry)registry).DtekIBpYaI((string)message);
+        }
+
+        internal static void ConfigureTransfer(object registry, object first, object second, object third, bool fourth, bool fifth, object sixth)
+        {
+            ((TableRegistry)registry).WPgkyfpCsT((string)first, (string)second, (string)third, fourth, fifth, (string)sixth);
+        }
+
+        internal static void StartBlockTransfer(object registry, object first, object second, object third, uint fourth, uint fifth, uint sixth)
+        {
+            ((TableRegistry)registry).J05kiWleF8((string)first, (string)second, (string)third, fourth, fifth, sixth);
+        }
+
+        internal static void SendCommand(object registry, object name, object value, bool flag)
+        {
+            ((TableRegistry)registry).RPoWqaBjHE((string)name, (string)value, flag);
+        }
+
+        internal static void UpdateProgress(object registry, object name, object value, uint amount)
+        {
+            ((TableRegistry)registry).VU2Wl0UDRg((string)name, (string)value, amount);
+        }
+
+        internal static void SetTransferFlags(object registry, bool first, bool second)
+        {
+            ((TableRegistry)registry).xudke25VLS(first, second);
+        }
+
+        internal static void SetStatusMessage(object registry, object message, bool first, bool second)
+        {
+            ((TableRegistry)registry).jxQkzOoyhV((string)message, first, second);
+        }
+
+        internal static object ShowCheckListDialog(object utilities, object title, object text, object timeouts, object waitMessages, object waitTimes, bool flag, object extra)
+        {
+            return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)text, timeouts, waitMessages, waitTimes, flag, (string)extra);
+        }
+
+        internal static object SplitString(object text, object separators)
+        {
+            return ((string)text).Split((char[])separators);
+        }
+
+        internal static void AddLines(object registry, object lines)
+        {
+            ((TableRegistry)registry).dqcW5r1oJ4((string[])lines);
+        }
+
+        /// <summary>
+        /// The cast throws InvalidCastException unless the argument is a List of segments. A null
+        /// argument throws NullReferenceException.
+        /// </summary>
+        internal static int GetSegmentCount(object segments)
+        {
+            return ((List<SGBD.Segment>)segments).Count;
+        }
+
+        /// <summary>
+        /// A null list throws NullReferenceException here. This means the per-file generators
+        /// require qT7WADFGit to set streamCache.
+        /// </summary>
+        internal static int GetGroupCount(object entries)
+        {
+            return ((List<Jobs.EntryRecord>)entries).Count;
+        }
+
+        /// <summary>
+        /// The returned bool is what every generator step checks. The first false stops the
+        /// sequence.
+        /// </summary>
+        internal static bool ValidateStorage(object writer, object storage, object script)
+        {
+            return ((SGBDService)writer).WriteScriptedExchange((IExchangeStorage)storage, (string)script);
+        }
+
+        internal static object FormatMessage(object format, object first, object second)
+        {
+            return string.Format((string)format, first, second);
+        }
+
+        internal static object FormatMessageArgs(object format, object args)
+        {
+            return string.Format((string)format, (object[])args);
+        }
+
+        internal static object AppendText(object first, object second)
+        {
+            return string.Concat((string)first, (string)second);
+        }
+
+        internal static object ReplaceText(object text, object oldValue, object newValue)
+        {
+            // string.Replace replaces every occurrence, not just the first.
+            return ((string)text).Replace((string)oldValue, (string)newValue);
+        }
+
+        internal static object BuildMessageText(object first, object second, object third, object fourth)
+        {
+            return string.Concat((string)first, (string)second, (string)third, (string)fourth);
+        }
+
+        internal static long GetFileLength(object file)
+        {
+            return ((FileInfo)file).Length;
+        }
+
+        internal static DialogResult ShowMessageBox(object text)
+        {
+            // The box has only an OK button. Callers here ignore the result and continue.
+            return MessageBox.Show((string)text);
+        }
+
+        internal static uint GetBlockSize(object registry, object name)
+        {
+            return ((TableRegistry)registry).k2SkXA2JZn((string)name);
+        }
+
+        internal static object FormatTemplate(object format, object first, object second, object third)
+        {
+            return string.Format((string)format, first, second, third);
+        }
+    }
+}
