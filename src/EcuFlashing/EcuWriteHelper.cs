@@ -11,6 +11,12 @@ namespace EcuFlashing
     {
         private object channel;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public EcuWriteHelper(ECUType ecuType) : base(ecuType)
+        {
+            channel = new YDUFlSYlJnwfqAN0hK.ProtocolChannel();
+        }
+
         public override ECUFunctions[] ecuFunctions
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -118,7 +124,7 @@ namespace EcuFlashing
             // 851967, so 851968 bytes are needed, and data offsets equal flash addresses.
             if (data.Length != 851968)
             {
-                ShowMessage(StringResources.StringTable.v5iW8viqq5(4044), StringResources.StringTable.v5iW8viqq5(4172));
+                ShowMessage(StringResources.StringTable.GetString(4044), StringResources.StringTable.GetString(4172));
                 return false;
             }
             bootHasData = false;
@@ -139,7 +145,7 @@ namespace EcuFlashing
             // No.
             if (bootHasData)
             {
-                if (ShowMessageWithButtons(StringResources.StringTable.v5iW8viqq5(4188), StringResources.StringTable.v5iW8viqq5(4246), MessageBoxButtons.YesNo) != DialogResult.Yes)
+                if (ShowMessageWithButtons(StringResources.StringTable.GetString(4188), StringResources.StringTable.GetString(4246), MessageBoxButtons.YesNo) != DialogResult.Yes)
                 {
                     fullWrite = true;
                 }
@@ -293,7 +299,7 @@ namespace EcuFlashing
                 scriptableExchangeData = (IScriptableExchangeData)GetItem(storage, GetItemCount(storage) - 1u);
                 // waitTime is joined into the script text as a number, so it is formatted with the
                 // current culture.
-                SetScriptEvent(scriptableExchangeData, StringResources.StringTable.v5iW8viqq5(4270), ConcatText(StringResources.StringTable.v5iW8viqq5(4298), waitTime, StringResources.StringTable.v5iW8viqq5(4392)));
+                SetScriptEvent(scriptableExchangeData, StringResources.StringTable.GetString(4270), ConcatText(StringResources.StringTable.GetString(4298), waitTime, StringResources.StringTable.GetString(4392)));
                 return true;
             }
             return false;

@@ -36,6 +36,20 @@ namespace EcuProtocol
 
 		private uint secondaryLength;
 
+		public EcuReadWriteProtocol(ECUType ecuType) : base(ecuType)
+		{
+			scriptWriter = new ExchangeScriptWriter();
+			// A full image from progressOffset, with the calibration from progressTotal; the
+			// reserved values are the start, length and file offset of the boot part.
+			progressOffset = 0x800000u;
+			primaryLength = 0x80000u;
+			progressTotal = 0x870000u;
+			secondaryLength = 0x10000u;
+			reservedValue1 = 0x800000u;
+			reservedValue2 = 0x8000u;
+			reservedValue3 = 0u;
+		}
+
 		/// <summary>
 		/// The array has length 2, but only element 0 is set. Element 1 keeps the default enum
 		/// value (zero).
@@ -56,6 +70,31 @@ namespace EcuProtocol
 		}
 
 		/// <summary>
+		/// Builds the registry once, as EcuProtocolHandler does.
+		/// </summary>
+		public override bool OnECUConnected(out string errormessage)
+		{
+			errormessage = null;
+			if (api == null)
+			{
+				return false;
+			}
+			if (registry != null)
+			{
+				return true;
+			}
+			registry = new TableRegistry();
+			AddEntry(registry, StringResources.StringTable.GetString(64));
+			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
+			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), progressOffset, primaryLength, 0u);
+			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
+			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal, secondaryLength, 0u);
+			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), null, true, false, StringResources.StringTable.GetString(4662));
+			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), reservedValue1, reservedValue2, reservedValue3);
+			return true;
+		}
+
+		/// <summary>
 		/// Shows a checklist, then builds one exchange storage of chunked read commands for the
 		/// chosen layout. It returns false only for a null list or a failed store.
 		/// </summary>
@@ -70,7 +109,7 @@ namespace EcuProtocol
 			SendCommand(registry, StringResources.StringTable.GetString(4662), true, false);
 			bool twoColumns = false;
 			uint[] selection = null;
-			string[] items = ((TableRegistry)registry).GetChecklistItems(ref twoColumns, ref selection);
+			string[] items = ((TableRegistry)registry).GetEntryNames(ref twoColumns, ref selection);
 			uint[] array = new uint[]
 			{
 				100u
@@ -106,7 +145,7 @@ namespace EcuProtocol
 		{
 			SegmentList segmentList = null;
 			List<EntryRegistry.EntryRecord> entries = null;
-			tableRegistry.ResolveLayout(prefix, fileName, out segmentList, out entries);
+			tableRegistry.ResolveEntries(prefix, fileName, out segmentList, out entries);
 			// An empty layout counts as success, and no storage is created. segmentList and
 			// entries are dereferenced without a null check, so ResolveLayout must assign both.
 			if (GetPartCount(segmentList.Segments) <= 0 && GetGroupCount(entries) <= 0)
@@ -215,7 +254,7 @@ namespace EcuProtocol
 			}
 			bool twoColumns = false;
 			uint[] selection = null;
-			string[] items = ((TableRegistry)registry).GetChecklistItems(ref twoColumns, ref selection);
+			string[] items = ((TableRegistry)registry).GetEntryNames(ref twoColumns, ref selection);
 			uint[] array = new uint[]
 			{
 				100u
@@ -250,7 +289,7 @@ namespace EcuProtocol
 		{
 			SegmentList segmentList = null;
 			List<EntryRegistry.EntryRecord> entries = null;
-			tableRegistry.ResolveLayout(prefix, fileName, out segmentList, out entries);
+			tableRegistry.ResolveEntries(prefix, fileName, out segmentList, out entries);
 			// If there is nothing to transfer, the method returns true and adds no storage, so
 			// storageList is left unchanged.
 			if (GetPartCount(segmentList.Segments) <= 0 && GetGroupCount(entries) <= 0)
@@ -409,32 +448,32 @@ namespace EcuProtocol
 
 		internal static void AddEntry(object instance, object arg)
 		{
-			((TableRegistry)instance).AddEntry((string)arg);
+			((TableRegistry)instance).AddTable((string)arg);
 		}
 
 		internal static void ExecuteCommand(object instance, object arg1, object arg2, object arg3, bool arg4, bool arg5, object arg6)
 		{
-			((TableRegistry)instance).ExecuteCommand((string)arg1, (string)arg2, (string)arg3, arg4, arg5, (string)arg6);
+			((TableRegistry)instance).AddEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, (string)arg6);
 		}
 
 		internal static void ConfigureTransfer(object instance, object arg1, object arg2, object arg3, uint arg4, uint arg5, uint arg6)
 		{
-			((TableRegistry)instance).ConfigureTransfer((string)arg1, (string)arg2, (string)arg3, arg4, arg5, arg6);
+			((TableRegistry)instance).AddSubEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, arg6);
 		}
 
 		internal static void ReportProgress(object instance, object arg1, object arg2, uint arg3)
 		{
-			((TableRegistry)instance).ReportProgress((string)arg1, (string)arg2, arg3);
+			((TableRegistry)instance).SetItemOffset((string)arg1, (string)arg2, arg3);
 		}
 
 		internal static void SetFlags(object instance, bool arg1, bool arg2)
 		{
-			((TableRegistry)instance).SetFlags(arg1, arg2);
+			((TableRegistry)instance).SetAllFlags(arg1, arg2);
 		}
 
 		internal static void SendCommand(object instance, object arg1, bool arg2, bool arg3)
 		{
-			((TableRegistry)instance).SendCommand((string)arg1, arg2, arg3);
+			((TableRegistry)instance).SetEntryFlags((string)arg1, arg2, arg3);
 		}
 
 		internal static object ShowCheckListDialog(object instance, object arg1, object arg2, object arg3, object arg4, object arg5, bool arg6, object arg7)
@@ -457,7 +496,7 @@ namespace EcuProtocol
 
 		internal static void AddLines(object instance, object arg)
 		{
-			((TableRegistry)instance).AddLines((string[])arg);
+			((TableRegistry)instance).SetExcludedEntries((string[])arg);
 		}
 
 		internal static int GetPartCount(object instance)

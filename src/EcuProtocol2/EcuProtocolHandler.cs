@@ -17,6 +17,18 @@ namespace EcuProtocol2
 		private object scriptWriter, registry;
 		private uint primaryStart, primarySize, secondaryStart, secondarySize, tertiaryStart, tertiarySize;
 
+		public EcuProtocolHandler(ECUType ecuType) : base(ecuType)
+		{
+			scriptWriter = new ExchangeScriptWriter();
+			// The whole flash, and the two calibration blocks that make up a calibration file.
+			primaryStart = 0xA0000000u;
+			primarySize = 0x180000u;
+			secondaryStart = 0xA0008000u;
+			secondarySize = 0x8000u;
+			tertiaryStart = 0xA0020000u;
+			tertiarySize = 0x20000u;
+		}
+
 		public override ECUFunctions[] ecuFunctions => new[] { ECUFunctions.Read, ECUFunctions.Write };
 
 		public override string GetProtocolData()
@@ -62,7 +74,7 @@ namespace EcuProtocol2
 			SetFlags(registry, true, true);
 			bool writemap = false;
 			uint[] pckstarts = null;
-			string[] ecu_sn = ((TableRegistry)registry).GetSelection(ref writemap, ref pckstarts);
+			string[] ecu_sn = ((TableRegistry)registry).GetEntryNames(ref writemap, ref pckstarts);
 			// The delays given to the dialog are a single 100 by default, or 70 and 30 when the
 			// selection reports writemap.
 			uint[] delays = new uint[] { 100u };
@@ -101,7 +113,7 @@ namespace EcuProtocol2
 			List<EntryRegistry.EntryRecord> simh_ecus;
 			IExchangeStorage storageBlock;
 			uint pos, requestLength;
-			obj.LoadMap(prot, map_path, out devices, out simh_ecus);
+			obj.ResolveEntries(prot, map_path, out devices, out simh_ecus);
 			if (GetBlockCount(devices.Segments) <= 0 && GetSectionCount(simh_ecus) <= 0)
 			{
 				return true;
@@ -200,7 +212,7 @@ namespace EcuProtocol2
 			}
 			bool writemap = false;
 			uint[] pckstarts = null;
-			string[] ecu_sn = ((TableRegistry)registry).GetSelection(ref writemap, ref pckstarts);
+			string[] ecu_sn = ((TableRegistry)registry).GetEntryNames(ref writemap, ref pckstarts);
 			// The delays given to the dialog are a single 100 by default, or 70 and 30 when the
 			// selection reports writemap.
 			uint[] delays = new uint[] { 100u };
@@ -239,7 +251,7 @@ namespace EcuProtocol2
 			List<EntryRegistry.EntryRecord> simh_ecus;
 			IExchangeStorage storageBlock;
 			uint pos, requestLength, sentsofar;
-			obj.LoadMap(prot, map_path, out devices, out simh_ecus);
+			obj.ResolveEntries(prot, map_path, out devices, out simh_ecus);
 			if (GetBlockCount(devices.Segments) <= 0 && GetSectionCount(simh_ecus) <= 0)
 			{
 				return true;
@@ -395,22 +407,22 @@ namespace EcuProtocol2
 
 		internal static void ConfigureDevice(object device, object protocol)
 		{
-			((TableRegistry)device).Configure((string)protocol);
+			((TableRegistry)device).AddTable((string)protocol);
 		}
 
 		internal static void ConfigureConnection(object device, object protocol, object group, object name, bool first, bool second, object value)
 		{
-			((TableRegistry)device).AddConnection((string)protocol, (string)group, (string)name, first, second, (string)value);
+			((TableRegistry)device).AddEntry((string)protocol, (string)group, (string)name, first, second, (string)value);
 		}
 
 		internal static void WriteBlock(object device, object protocol, object group, object name, uint start, uint length, uint flags)
 		{
-			((TableRegistry)device).AddBlock((string)protocol, (string)group, (string)name, start, length, flags);
+			((TableRegistry)device).AddSubEntry((string)protocol, (string)group, (string)name, start, length, flags);
 		}
 
 		internal static void SetFlags(object device, bool first, bool second)
 		{
-			((TableRegistry)device).SetFlags(first, second);
+			((TableRegistry)device).SetAllFlags(first, second);
 		}
 
 		internal static object ShowCheckListDialog(object utilities, object title, object caption, object delays, object items, object starts, bool multiSelect, object scriptCaption)
@@ -430,7 +442,7 @@ namespace EcuProtocol2
 
 		internal static void AppendLines(object device, object lines)
 		{
-			((TableRegistry)device).AppendLines((string[])lines);
+			((TableRegistry)device).SetExcludedEntries((string[])lines);
 		}
 
 		internal static int GetBlockCount(object segments)
@@ -489,7 +501,7 @@ namespace EcuProtocol2
 
 		internal static void SetDeviceOption(object device, object option, bool first, bool second)
 		{
-			((TableRegistry)device).SetOption((string)option, first, second);
+			((TableRegistry)device).SetEntryFlags((string)option, first, second);
 		}
 
 		internal static DialogResult ShowMessage(object text)

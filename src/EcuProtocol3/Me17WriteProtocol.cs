@@ -208,14 +208,14 @@ internal partial class Me17WriteProtocol : ECUHelper
 		// on AddRequest appending.
 		IScriptableExchangeData val = (IScriptableExchangeData)GetItem(exchanges, GetItemCount(exchanges) - 1u);
 		// The timeout value is put into the script text between two fixed strings.
-		SetScriptEvent(val, StringResources.StringTable.v5iW8viqq5(4270), ConcatStrings(StringResources.StringTable.v5iW8viqq5(4298), requestTimeout, StringResources.StringTable.v5iW8viqq5(4392)));
-		SetScriptEvent(val, StringResources.StringTable.v5iW8viqq5(6060), StringResources.StringTable.v5iW8viqq5(8760));
+		SetScriptEvent(val, StringResources.StringTable.GetString(4270), ConcatStrings(StringResources.StringTable.GetString(4298), requestTimeout, StringResources.StringTable.GetString(4392)));
+		SetScriptEvent(val, StringResources.StringTable.GetString(6060), StringResources.StringTable.GetString(8760));
 		if (!AddRequest(exchanges, 51, new byte[1] { 2 }, new byte[1] { 2 }, requestRequired: true))
 		{
 			return false;
 		}
 		val = (IScriptableExchangeData)GetItem(exchanges, GetItemCount(exchanges) - 1u);
-		SetScriptEvent(val, StringResources.StringTable.v5iW8viqq5(4398), StringResources.StringTable.v5iW8viqq5(8794));
+		SetScriptEvent(val, StringResources.StringTable.GetString(4398), StringResources.StringTable.GetString(8794));
 		return true;
 	}
 
@@ -353,7 +353,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 		// exceed the end. An empty or reversed range is rejected and traced.
 		if (startAddress > endAddress || startAddress < 2684354560u || endAddress < 2684354560u || startAddress > 2701131775u || endAddress > 2701131775u)
 		{
-			TraceMessage(StringResources.StringTable.v5iW8viqq5(4502));
+			TraceMessage(StringResources.StringTable.GetString(4502));
 			return false;
 		}
 		return true;

@@ -7,6 +7,8 @@ using ML2Mini;
 using ML2Mini.Properties;
 using ScriptAPILib;
 using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 
 namespace EcuReadSequences
@@ -19,6 +21,12 @@ namespace EcuReadSequences
     {
         private object scriptWriter;
         private object tableRegistry;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public EcuDataReader(ECUType ecuType) : base(ecuType)
+        {
+            scriptWriter = new ExchangeScriptWriter();
+        }
 
         public override ECUHelper.ECUFunctions[] ecuFunctions
         {
@@ -41,6 +49,37 @@ namespace EcuReadSequences
             return (string)Resources.GetProtocolScript();
         }
 
+        /// <summary>
+        /// Builds the registry once, as EcuProtocolHandler does: table 64 with the full image, the
+        /// calibration and the boot part, and table 4730 with the EEPROM.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool OnECUConnected(out string errormessage)
+        {
+            errormessage = null;
+            if (api == null)
+            {
+                return false;
+            }
+            if (tableRegistry != null)
+            {
+                return true;
+            }
+            TableRegistry registry = new TableRegistry();
+            registry.AddTable(StringResources.StringTable.GetString(64));
+            registry.AddEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
+            registry.AddSubEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), 0x0u, 0x80000u, 0u);
+            registry.AddEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
+            registry.AddSubEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0x70000u, 0x10000u, 0u);
+            registry.AddEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), null, true, false, StringResources.StringTable.GetString(4662));
+            registry.AddSubEntry(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), 0x0u, 0x8000u, 0u);
+            registry.AddTable(StringResources.StringTable.GetString(4730));
+            registry.AddEntry(StringResources.StringTable.GetString(4730), StringResources.StringTable.GetString(4748), null, true, true, StringResources.StringTable.GetString(4748));
+            registry.AddSubEntry(StringResources.StringTable.GetString(4730), StringResources.StringTable.GetString(4748), StringResources.StringTable.GetString(104), 0x0u, 0x800u, 0u);
+            tableRegistry = registry;
+            return true;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool GenerateReadSequence(ref List<IExchangeStorage> e, object o)
         {
@@ -53,19 +92,19 @@ namespace EcuReadSequences
             TableRegistry registry = (TableRegistry)tableRegistry;
             // These three values are reset to 0 on every call before the checklist is built. The
             // fourth is reset only when its table exists.
-            registry.WriteValue(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), 0u);
-            registry.WriteValue(StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
-            registry.WriteValue(StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), 0u);
-            if (registry.HasEntry(StringResources.StringTable.GetString(4730)))
+            registry.SetItemOffset(StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), 0u);
+            registry.SetItemOffset(StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
+            registry.SetItemOffset(StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), 0u);
+            if (registry.ContainsTable(StringResources.StringTable.GetString(4730)))
             {
-                registry.WriteValue(StringResources.StringTable.GetString(4748), StringResources.StringTable.GetString(104), 0u);
+                registry.SetItemOffset(StringResources.StringTable.GetString(4748), StringResources.StringTable.GetString(104), 0u);
             }
-            registry.SetFlags(true, true);
-            registry.SetOption(StringResources.StringTable.GetString(4662), true, false);
+            registry.SetAllFlags(true, true);
+            registry.SetEntryFlags(StringResources.StringTable.GetString(4662), true, false);
 
             bool splitColumns = false;
             uint[] checkedItems = null;
-            string[] tableNames = registry.GetTableNames(ref splitColumns, ref checkedItems);
+            string[] tableNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
             uint[] columnWidths;
             // Column widths add up to 100 in both layouts: 70 and 30 for two columns, or 100 for
             // one.
@@ -98,7 +137,7 @@ namespace EcuReadSequences
             }
             // The checklist result is a '|' separated list that is handed back to the registry
             // before any lookup, so LookupTable only sees the chosen tables.
-            registry.ApplyParts(text.Split(new char[] { '|' }));
+            registry.SetExcludedEntries(text.Split(new char[] { '|' }));
 
             // The first table is read in 4096-byte blocks and the second in 256-byte blocks. If
             // the first fails, the second is never attempted.
@@ -109,12 +148,65 @@ namespace EcuReadSequences
             return AddTableSequence(ref e, registry, (string)o, StringResources.StringTable.GetString(4730), 256u);
         }
 
+        /// <summary>
+        /// Ticks the entry of table 64 whose length is the file's, shows the checklist and builds
+        /// the split write sequence with 32768-byte and 4096-byte steps. A file of another length
+        /// shows the expected lengths and returns false.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> e, byte[] data, object o)
+        {
+            if (e == null)
+            {
+                return false;
+            }
+            TableRegistry registry = (TableRegistry)tableRegistry;
+            // FileInfo.Length throws FileNotFoundException if the file does not exist.
+            long fileLength = new FileInfo((string)o).Length;
+            uint imageLength = registry.GetLength(StringResources.StringTable.GetString(64));
+            uint calibrationLength = registry.GetLength(StringResources.StringTable.GetString(116));
+            registry.SetAllFlags(false, false);
+            if (fileLength == imageLength)
+            {
+                registry.SetEntryFlags(StringResources.StringTable.GetString(64), true, true);
+            }
+            else if (fileLength == calibrationLength)
+            {
+                registry.SetEntryFlags(StringResources.StringTable.GetString(116), true, true);
+            }
+            else
+            {
+                MessageBox.Show(string.Format(StringResources.StringTable.GetString(1664), imageLength, calibrationLength));
+                return false;
+            }
+
+            bool splitColumns = false;
+            uint[] checkedItems = null;
+            string[] tableNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
+            uint[] columnWidths = splitColumns ? new uint[] { 70u, 30u } : new uint[] { 100u };
+            CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
+            string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(
+                StringResources.StringTable.GetString(1832),
+                StringResources.StringTable.GetString(1878),
+                columnWidths,
+                tableNames,
+                checkedItems,
+                true,
+                StringResources.StringTable.GetString(348));
+            if (string.IsNullOrEmpty(text))
+            {
+                return true;
+            }
+            registry.SetExcludedEntries(text.Split(new char[] { '|' }));
+            return AddSplitTableSequence(ref e, registry, (string)o, StringResources.StringTable.GetString(64), 32768u, 4096u);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool AddTableSequence(ref List<IExchangeStorage> sequences, TableRegistry registry, string source, string tableName, uint blockSize)
         {
             SegmentList segmentList = null;
             List<EntryRegistry.EntryRecord> entries = null;
-            registry.LookupTable(tableName, source, out segmentList, out entries);
+            registry.ResolveEntries(tableName, source, out segmentList, out entries);
             // A table with neither segments nor entries adds no storage and still counts as
             // success, so the caller goes on to the next table.
             if (segmentList.Segments.Count <= 0 && entries.Count <= 0)
@@ -194,7 +286,7 @@ namespace EcuReadSequences
         {
             SegmentList segmentList = null;
             List<EntryRegistry.EntryRecord> entries = null;
-            registry.LookupTable(tableName, source, out segmentList, out entries);
+            registry.ResolveEntries(tableName, source, out segmentList, out entries);
             if (segmentList.Segments.Count <= 0 && entries.Count <= 0)
             {
                 return true;

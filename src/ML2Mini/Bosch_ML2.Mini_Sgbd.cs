@@ -31,6 +31,23 @@ namespace ML2Mini
         private uint downloadedSize;
         private uint downloadSize;
 
+        public ProtocolSequenceHelper(ECUType ecuType) : base(ecuType)
+        {
+            host = new SGBDService();
+            // A full image holds the boot part (written only by repair types) from
+            // originalOffset, the program from downloadOffset and the calibration from
+            // eraseOffset; a program file holds the first two, a calibration file the last.
+            originalOffset = 0x0;
+            repairSize = 0x8000;
+            downloadOffset = 0x8000;
+            eraseOffset = 0x70000;
+            downloadSize = 0x10000;
+            downloadSize2 = 0x8000;
+            eraseSize = 0x10000;
+            downloadedSize = 0x80000;
+            originalSize = 0x80000;
+        }
+
         /// <summary>
         /// Only reading and writing are offered. A new array is returned on every access.
         /// </summary>
@@ -74,6 +91,29 @@ namespace ML2Mini
             }
         }
 
+        /// <summary>
+        /// Builds the registry once, as EcuProtocolHandler does.
+        /// </summary>
+        public override bool OnECUConnected(out string errormessage)
+        {
+            errormessage = null;
+            if (api == null)
+                return false;
+            if (protocol != null)
+                return true;
+            protocol = new TableRegistry();
+
+            AppendLogMessage(protocol, StringTable.GetString(64));
+            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(78), true, true, StringTable.GetString(92));
+            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(9594), originalOffset, repairSize, originalOffset);
+            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(104), downloadOffset, eraseOffset - downloadOffset, downloadOffset);
+            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(144), true, true, StringTable.GetString(170));
+            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(104), eraseOffset, downloadSize, 0);
+            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(4662), null, true, false, StringTable.GetString(4662));
+            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(4662), StringTable.GetString(9594), originalOffset, repairSize, 0);
+            return true;
+        }
+
         #region read
 
         /// <summary>
@@ -92,15 +132,15 @@ namespace ML2Mini
             if (res == null)
                 return false;
 
-            SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), true);
-            SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), true);
-            UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), 0);
+            SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), true);
+            SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), true);
+            UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), 0);
             SetTransferFlags(protocol, true, true);
-            SetStatusMessage(protocol, StringTable.v5iW8viqq5(4662), true, false);
+            SetStatusMessage(protocol, StringTable.GetString(4662), true, false);
 
             sgbdPackage = false;
             waitTimes = null;
-            waitMessages = ((TableRegistry)protocol).iZvkNJuqQS(ref sgbdPackage, ref waitTimes);
+            waitMessages = ((TableRegistry)protocol).GetEntryNames(ref sgbdPackage, ref waitTimes);
 
             // Both variants total 100. A package splits the same budget into two steps, 70 and 30.
             timeouts = new uint[] { 100 };
@@ -108,12 +148,12 @@ namespace ML2Mini
                 timeouts = new uint[] { 70, 30 };
 
             scriptUtilities = new CoScriptUtilitiesClass();
-            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.v5iW8viqq5(222), StringTable.v5iW8viqq5(268), timeouts, waitMessages, waitTimes, true, StringTable.v5iW8viqq5(348));
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(222), StringTable.GetString(268), timeouts, waitMessages, waitTimes, true, StringTable.GetString(348));
             // The dialog's result is split on '|', and each piece goes to the protocol as a
             // separate line.
             AddLines(protocol, SplitString(result, new char[] { '|' }));
 
-            return GenerateReadSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.v5iW8viqq5(64), 4096);
+            return GenerateReadSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.GetString(64), 4096);
         }
 
         private bool GenerateReadSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxReadBlock)
@@ -129,7 +169,7 @@ namespace ML2Mini
             streamCache = null;
 
             // Read streams
-            ml2sgbd.qT7WADFGit(memoryName, fileName, out result, out streamCache);
+            ml2sgbd.ResolveEntries(memoryName, fileName, out result, out streamCache);
 
             // When the memory yields neither segments nor stream groups, nothing is added to res
             // and the call still counts as success.
@@ -141,12 +181,12 @@ namespace ML2Mini
             // The storage is added to res before any script line is written. A false return
             // therefore leaves a partly filled storage in the list.
             res.Add(storage);
-            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(354)))
+            if (!ValidateStorage(host, storage, StringTable.GetString(354)))
                 return false;
 
             if (GetSegmentCount(result.Segments) > 0)
             {
-                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(450))))
+                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
                     return false;
 
                 foreach (SGBD.Segment bank in result.Segments)
@@ -162,7 +202,7 @@ namespace ML2Mini
 
                         blockSize = (bank.Length - currentAddress) < maxReadBlock ? (bank.Length - currentAddress) : maxReadBlock;
 
-                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(476), memoryName, StringTable.v5iW8viqq5(508)), RAMBlock, blockSize)))
+                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(476), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
                             return false;
 
                         currentAddress += blockSize;
@@ -174,22 +214,22 @@ namespace ML2Mini
             {
                 foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
                 {
-                    s = StringTable.v5iW8viqq5(598);
+                    s = StringTable.GetString(598);
                     // The item index restarts at 0 for every stream group. Each group's text
                     // starts again from the same prefix.
                     count = 0;
 
                     foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
                     {
-                        s = (string)AppendText(s, FormatMessageArgs(StringTable.v5iW8viqq5(4806), new object[] { count, streams.Start, streams.Length, streams.Offset }));
+                        s = (string)AppendText(s, FormatMessageArgs(StringTable.GetString(4806), new object[] { count, streams.Start, streams.Length, streams.Offset }));
                         count++;
                     }
-                    if (!ValidateStorage(host, storage, BuildMessageText(s, FormatMessageArgs(JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(1182)), new object[0]), ReplaceText(streamCacheEntry.ResolvedPath, StringTable.v5iW8viqq5(1512), StringTable.v5iW8viqq5(1518)), StringTable.v5iW8viqq5(1526))))
+                    if (!ValidateStorage(host, storage, BuildMessageText(s, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1182)), new object[0]), ReplaceText(streamCacheEntry.ResolvedPath, StringTable.GetString(1512), StringTable.GetString(1518)), StringTable.GetString(1526))))
                         return false;
                 }
             }
 
-            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(1580)))
+            if (!ValidateStorage(host, storage, StringTable.GetString(1580)))
                 return false;
 
             return true;
@@ -224,16 +264,16 @@ namespace ML2Mini
                 case ECUType.M75:
                 case ECUType.Mikas12:
                 case ECUType.M86_Protect:
-                    SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), false);
-                    SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), false);
+                    SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), false);
+                    SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), false);
                     break;
 
                 case ECUType.M74_5_Repair:
                 case ECUType.M75_Repair:
                 case ECUType.Mikas12_Repair:
                 case ECUType.M86_Protect_Repair:
-                    SendCommand(protocol, StringTable.v5iW8viqq5(64), StringTable.v5iW8viqq5(9594), true);
-                    SendCommand(protocol, StringTable.v5iW8viqq5(4662), StringTable.v5iW8viqq5(9594), true);
+                    SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), true);
+                    SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), true);
                     break;
 
                 default:
@@ -252,7 +292,7 @@ namespace ML2Mini
                     // length for the size match below.
                     if (fileSize > originalSize)
                     {
-                        ShowMessageBox(FormatMessage(StringTable.v5iW8viqq5(9652), fileSize, originalSize));
+                        ShowMessageBox(FormatMessage(StringTable.GetString(9652), fileSize, originalSize));
                         // After clamping to originalSize the value is checked again. The second
                         // test can therefore also match a clamped length.
                         fileSize = originalSize;
@@ -261,41 +301,41 @@ namespace ML2Mini
                     // to downloadSize alone.
                     if (fileSize == downloadSize + downloadSize2)
                     {
-                        ShowMessageBox(FormatMessage(StringTable.v5iW8viqq5(9652), fileSize, downloadSize));
+                        ShowMessageBox(FormatMessage(StringTable.GetString(9652), fileSize, downloadSize));
                         fileSize = downloadSize;
                     }
                     break;
             }
 
             SetTransferFlags(protocol, false, false);
-            blockSize = GetBlockSize(protocol, StringTable.v5iW8viqq5(64));
+            blockSize = GetBlockSize(protocol, StringTable.GetString(64));
 
             // The branches are tried in this order. A file whose length equals both originalSize
             // and blockSize takes the first branch.
             if (fileSize == originalSize)
             {
-                SetStatusMessage(protocol, StringTable.v5iW8viqq5(64), true, true);
-                SetStatusMessage(protocol, StringTable.v5iW8viqq5(116), true, false);
-                UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), downloadedSize - eraseSize);
+                SetStatusMessage(protocol, StringTable.GetString(64), true, true);
+                SetStatusMessage(protocol, StringTable.GetString(116), true, false);
+                UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), downloadedSize - eraseSize);
             }
             else if (fileSize == blockSize)
             {
-                SetStatusMessage(protocol, StringTable.v5iW8viqq5(64), true, true);
+                SetStatusMessage(protocol, StringTable.GetString(64), true, true);
             }
             else if (fileSize == downloadSize)
             {
-                SetStatusMessage(protocol, StringTable.v5iW8viqq5(116), true, true);
-                UpdateProgress(protocol, StringTable.v5iW8viqq5(116), StringTable.v5iW8viqq5(104), 0);
+                SetStatusMessage(protocol, StringTable.GetString(116), true, true);
+                UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), 0);
             }
             else
             {
-                ShowMessageBox(FormatTemplate(StringTable.v5iW8viqq5(9746), originalSize, blockSize, downloadSize));
+                ShowMessageBox(FormatTemplate(StringTable.GetString(9746), originalSize, blockSize, downloadSize));
                 return false;
             }
 
             sgbdPackage = false;
             waitTimes = null;
-            waitMessages = ((TableRegistry)protocol).iZvkNJuqQS(ref sgbdPackage, ref waitTimes);
+            waitMessages = ((TableRegistry)protocol).GetEntryNames(ref sgbdPackage, ref waitTimes);
 
             // Same timeout split as on read: one step of 100, or 70 and 30 when a package was
             // reported.
@@ -304,11 +344,11 @@ namespace ML2Mini
                 timeouts = new uint[] { 70, 30 };
 
             scriptUtilities = new CoScriptUtilitiesClass();
-            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.v5iW8viqq5(1832), StringTable.v5iW8viqq5(1878), timeouts, waitMessages, waitTimes, true, StringTable.v5iW8viqq5(348));
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(1832), StringTable.GetString(1878), timeouts, waitMessages, waitTimes, true, StringTable.GetString(348));
             // Same as on read: the dialog text is split on '|' and passed on line by line.
             AddLines(protocol, SplitString(result, new char[] { '|' }));
 
-            return GenerateWriteSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.v5iW8viqq5(64), 32768, 4096);
+            return GenerateWriteSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.GetString(64), 32768, 4096);
         }
 
         private bool GenerateWriteSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxWriteBlock, uint maxRAMWriteBlock)
@@ -322,7 +362,7 @@ namespace ML2Mini
             streamCache = null;
 
             // Read streams
-            ml2sgbd.qT7WADFGit(memoryName, fileName, out result, out streamCache);
+            ml2sgbd.ResolveEntries(memoryName, fileName, out result, out streamCache);
 
             // As on read, an empty memory description adds no storage and returns true.
             if (GetSegmentCount(result.Segments) <= 0 && GetGroupCount(streamCache) <= 0)
@@ -332,21 +372,21 @@ namespace ML2Mini
             storage = new CoExchangeStorageClass();
             // The storage is added before validation, so on failure res keeps the partial storage.
             res.Add(storage);
-            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(354)))
+            if (!ValidateStorage(host, storage, StringTable.GetString(354)))
                 return false;
 
             // On write, stream groups are emitted before the segment blocks. The read sequence
             // does it the other way round, segments first.
             if (GetGroupCount(streamCache) > 0)
             {
-                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(450))))
+                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
                     return false;
 
                 foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
                 {
                     foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
                     {
-                        if (!ValidateStorage(host, storage, FormatMessageArgs(JoinPathParts(StringTable.v5iW8viqq5(414), memoryName, StringTable.v5iW8viqq5(1960)), new object[] { ReplaceText(streamCacheEntry.Key, StringTable.v5iW8viqq5(1512), StringTable.v5iW8viqq5(1518)), streams.Offset, streams.Length, streams.Start })))
+                        if (!ValidateStorage(host, storage, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1960)), new object[] { ReplaceText(streamCacheEntry.Key, StringTable.GetString(1512), StringTable.GetString(1518)), streams.Offset, streams.Length, streams.Start })))
                             return false;
                     }
                 }
@@ -356,7 +396,7 @@ namespace ML2Mini
             {
                 // This fixed address and length entry goes out once, ahead of all per-bank blocks.
                 // It appears only when there is at least one segment.
-                if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2300), memoryName, StringTable.v5iW8viqq5(508)), 12586752, 128)))
+                if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), 12586752, 128)))
                     return false;
 
                 foreach (SGBD.Segment bank in result.Segments)
@@ -376,7 +416,7 @@ namespace ML2Mini
                             // bank.Start plus the running offset.
                             blockSize = (bank.Length - currentAddress) < maxWriteBlock ? (bank.Length - currentAddress) : maxWriteBlock;
 
-                            if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2300), memoryName, StringTable.v5iW8viqq5(508)), flashBlock, blockSize)))
+                            if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), flashBlock, blockSize)))
                                 return false;
 
                             currentAddress += blockSize;
@@ -394,7 +434,7 @@ namespace ML2Mini
                         // yields 17 full blocks and one of 368 bytes.
                         blockSize = (bank.Length - currentAddress) < maxRAMWriteBlock ? (bank.Length - currentAddress) : maxRAMWriteBlock;
 
-                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.v5iW8viqq5(2334), memoryName, StringTable.v5iW8viqq5(508)), RAMBlock, blockSize)))
+                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2334), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
                             return false;
 
                         currentAddress += blockSize;
@@ -402,7 +442,7 @@ namespace ML2Mini
                 }
             }
 
-            if (!ValidateStorage(host, storage, StringTable.v5iW8viqq5(1580)))
+            if (!ValidateStorage(host, storage, StringTable.GetString(1580)))
                 return false;
 
             return true;
@@ -412,7 +452,7 @@ namespace ML2Mini
 
         internal static void HandleErrorEvent(object sender, object args)
         {
-            ((ECUHelper)sender).FireOnError((ML2Mini.ErrorEventArgs)args);
+            ((ECUHelper)sender).FireOnError((ErrorEventArgs)args);
         }
 
         internal static object GetStandardProtocolData()
@@ -499,37 +539,37 @@ namespace ML2Mini
 
         internal static void AppendLogMessage(object registry, object message)
         {
-            ((TableRegistry)registry).DtekIBpYaI((string)message);
+            ((TableRegistry)registry).AddTable((string)message);
         }
 
         internal static void ConfigureTransfer(object registry, object first, object second, object third, bool fourth, bool fifth, object sixth)
         {
-            ((TableRegistry)registry).WPgkyfpCsT((string)first, (string)second, (string)third, fourth, fifth, (string)sixth);
+            ((TableRegistry)registry).AddEntry((string)first, (string)second, (string)third, fourth, fifth, (string)sixth);
         }
 
         internal static void StartBlockTransfer(object registry, object first, object second, object third, uint fourth, uint fifth, uint sixth)
         {
-            ((TableRegistry)registry).J05kiWleF8((string)first, (string)second, (string)third, fourth, fifth, sixth);
+            ((TableRegistry)registry).AddSubEntry((string)first, (string)second, (string)third, fourth, fifth, sixth);
         }
 
         internal static void SendCommand(object registry, object name, object value, bool flag)
         {
-            ((TableRegistry)registry).RPoWqaBjHE((string)name, (string)value, flag);
+            ((TableRegistry)registry).SetItemEnabled((string)name, (string)value, flag);
         }
 
         internal static void UpdateProgress(object registry, object name, object value, uint amount)
         {
-            ((TableRegistry)registry).VU2Wl0UDRg((string)name, (string)value, amount);
+            ((TableRegistry)registry).SetItemOffset((string)name, (string)value, amount);
         }
 
         internal static void SetTransferFlags(object registry, bool first, bool second)
         {
-            ((TableRegistry)registry).xudke25VLS(first, second);
+            ((TableRegistry)registry).SetAllFlags(first, second);
         }
 
         internal static void SetStatusMessage(object registry, object message, bool first, bool second)
         {
-            ((TableRegistry)registry).jxQkzOoyhV((string)message, first, second);
+            ((TableRegistry)registry).SetEntryFlags((string)message, first, second);
         }
 
         internal static object ShowCheckListDialog(object utilities, object title, object text, object timeouts, object waitMessages, object waitTimes, bool flag, object extra)
@@ -544,7 +584,7 @@ namespace ML2Mini
 
         internal static void AddLines(object registry, object lines)
         {
-            ((TableRegistry)registry).dqcW5r1oJ4((string[])lines);
+            ((TableRegistry)registry).SetExcludedEntries((string[])lines);
         }
 
         /// <summary>
@@ -613,7 +653,7 @@ namespace ML2Mini
 
         internal static uint GetBlockSize(object registry, object name)
         {
-            return ((TableRegistry)registry).k2SkXA2JZn((string)name);
+            return ((TableRegistry)registry).GetLength((string)name);
         }
 
         internal static object FormatTemplate(object format, object first, object second, object third)

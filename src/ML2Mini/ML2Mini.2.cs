@@ -15,8 +15,6 @@ using EcuProtocol;
 using EcuProtocol2;
 using EcuProtocol3;
 using EcuReadSequences;
-using tNpTZiHXkESbu7xeXU;
-using v5PgMmthmp0oQCoJ0X;
 
 namespace ML2Mini
 {
@@ -239,7 +237,7 @@ namespace ML2Mini
 
             // Invoke marshals the layout refresh onto the UI thread, because this method can be
             // called from the exchange thread.
-            this.Invoke(new MethodInvoker(InitializeLayout));
+            this.Invoke(new MethodInvoker(BuildPageReport));
         }
 
         private void PostProgressUpdate(ConnectionState connectionState, double progress)

@@ -21,7 +21,7 @@ namespace ML2Mini
         return;
       if(NUM51oCk04)
         return;
-      if(exchangeStorages[currentIndex].get_count() == 0U)
+      if(exchangeStorages[currentIndex].count == 0U)
         return;
       // The stopwatch is restarted only on the first step, so it times the whole sequence rather
       // than each step.
@@ -32,10 +32,10 @@ namespace ML2Mini
       }
       RefreshTimer.Enabled = true;
 
-      CarExchangeStorageLib.IExchangeData rawData = (CarExchangeStorageLib.IExchangeData)exchangeStorages[currentIndex].get_element(0U);
+      CarExchangeStorageLib.IExchangeData rawData = (CarExchangeStorageLib.IExchangeData)exchangeStorages[currentIndex].get_Items(0U);
       // A script packet is evaluated first; a null result means the protocol is taken from the
       // connection instead of the packet.
-      if(rawData.get_type() == CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_SCRIPT)
+      if(rawData.Type == CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_SCRIPT)
       {
         rawData = (CarExchangeStorageLib.IExchangeData)(rawData as CarExchangeStorageLib.IScriptableExchangeData).Evaluate();
       }
@@ -55,7 +55,7 @@ namespace ML2Mini
       }
       else
       {
-        CarExchangeStorageLib.Packet_PacketType type = rawData.get_type();
+        CarExchangeStorageLib.Packet_PacketType type = rawData.Type;
         if(type == CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_KWP2000)
         {
           asyncResult = TryKwp2000Exchange();
@@ -70,7 +70,7 @@ namespace ML2Mini
       // PostResultUpdate, and NUM51oCk04 blocks a resend until then.
       if(asyncResult)
       {
-        TdD5hlreTZ.Text = (currentIndex+1) + "/" + exchangeStorages.Count;
+        infoLabel.Text = (currentIndex+1) + "/" + exchangeStorages.Count;
         NUM51oCk04 = true;
         return;
       }
@@ -172,7 +172,7 @@ namespace ML2Mini
         }
         exchangeStorages = null;
         NUM51oCk04 = false;
-        TdD5hlreTZ.Text = "";
+        infoLabel.Text = "";
         StopExchangeTimer();
         MessageBox.Show("Sequence finished");
         return;
@@ -196,12 +196,12 @@ namespace ML2Mini
         if((result == DialogResult.Yes))
         {
           Service service = new Service(true, connectionControl);
-          service.Run();
+          service.SaveAndOpenLogFile();
         }
       }
       exchangeStorages = null;
       NUM51oCk04 = false;
-      TdD5hlreTZ.Text = "";
+      infoLabel.Text = "";
     }
 
     private void StopExchangeTimer()

@@ -10,6 +10,7 @@ using ECUConfiguratorLib;
 using ML2Mini.Properties;
 using MSXML2;
 using StringResources;
+using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
 
 namespace ML2Mini
 {
@@ -80,7 +81,7 @@ namespace ML2Mini
 				// A new Font is created for every item drawn.
 				font = new Font(baseFont, FontStyle.Regular);
 			}
-			else if (item.IsGroup)
+			else if (item.GroupItem)
 			{
 				brush = SystemBrushes.WindowText;
 				font = new Font(baseFont, FontStyle.Bold);
@@ -115,7 +116,7 @@ namespace ML2Mini
 					// reports; a null helper leaves them as they were.
 					StartButton.Enabled = false;
 					CancelButton.Enabled = false;
-					ECUHelper.ECUFunctions[] functions = ecuHelper.GetSupportedFunctions();
+					ECUHelper.ECUFunctions[] functions = ecuHelper.ecuFunctions;
 					for (int i = 0; i < functions.Length; i++)
 					{
 						switch (functions[i])
@@ -210,7 +211,7 @@ namespace ML2Mini
 			{
 				return;
 			}
-			string address = string.Format(StringTable.GetString(13702), Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringTable.GetString(13734)), item.Name);
+			string address = string.Format(StringTable.GetString(13702), Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringTable.GetString(13734)), item.HelpPath);
 			// Navigation is skipped when the browser already shows this address, so reselecting
 			// the same unit does not reload the page.
 			if (PreviewBrowser.Url == null || PreviewBrowser.Url.ToString() != address)
@@ -241,13 +242,13 @@ namespace ML2Mini
 
 		private void SelectItemType(object item)
 		{
-			Settings.Default.LastEcuType = (int)((ComboBoxItem)item).Value;
+			Settings.Default.LastECUType = (int)((ComboBoxItem)item).Value;
 			Settings.Default.Save();
 		}
 
 		private void RebuildComboItems()
 		{
-			int lastType = Settings.Default.LastEcuType;
+			int lastType = Settings.Default.LastECUType;
 			foreach (object item in FormatComboBox.Items)
 			{
 				// Selects the first item whose value matches the saved type; with no match the
@@ -263,7 +264,7 @@ namespace ML2Mini
 		private void TimerTick(object sender, EventArgs e)
 		{
 			TimeSpan elapsed = stopwatch.Elapsed;
-			CbJ5inTSAY.Text = string.Format(StringTable.GetString(13846), elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
+			TitleLabel.Text = string.Format(StringTable.GetString(13846), elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
 		}
 
 		protected override void Dispose(bool disposing)

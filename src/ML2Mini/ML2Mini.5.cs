@@ -176,7 +176,7 @@ public partial class ML2Mini : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static bool LoadEcuProtocol(object helper, object api)
 	{
-		return ((ECUHelper)helper).LoadProtocol((CarAPIUtilities.CarAPIUtilities)api);
+		return ((ECUHelper)helper).configureAPI((CarAPIUtilities.CarAPIUtilities)api);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

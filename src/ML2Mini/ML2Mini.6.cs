@@ -14,6 +14,8 @@ namespace ML2Mini
 	using DiscoAPILib;
 	using ScriptAPILib;
 	using ServiceAPILib;
+	using IExchangeStorage = CarExchangeStorageLib.IExchangeStorage;
+	using IXMLDOMNode = MSXML2.IXMLDOMNode;
 
 	public partial class ML2Mini : Form
 	{

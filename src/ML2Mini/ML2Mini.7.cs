@@ -48,6 +48,14 @@ namespace ML2Mini
             }
 
             /// <summary>
+            /// A type that is licensed; group headers are never selectable.
+            /// </summary>
+            public bool IsSelectable
+            {
+                get { return Available && !GroupItem; }
+            }
+
+            /// <summary>
             /// The drop-down shows an item by its ToString result, so Text is what the user sees.
             /// </summary>
             public override string ToString()
@@ -61,7 +69,7 @@ namespace ML2Mini
         /// </summary>
         private struct EcuJob
         {
-            public CoResponseParameter Response;
+            public HtmlElement Response;
             public object Payload;
         }
     }

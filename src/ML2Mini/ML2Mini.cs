@@ -17,23 +17,19 @@ namespace ML2Mini
 {
     public partial class ML2Mini : Form
     {
-        private static bool isInitialized;
-
         CoLogHelper logHelper;
 
         System.Diagnostics.Stopwatch stopwatch;
 
         ECUHelper ecuHelper;
 
-        static CarAPIUtilities.CarAPIUtilities carApi;
-        static IConnectionControl connectionControl;
-        static CoSequenceExecutor sequenceExecutor;
 
         Dictionary<int, EcuJob> pageEntries;
 
         private List<CarExchangeStorageLib.IExchangeStorage> exchangeStorages;
 
         private int currentIndex;
+        private bool NUM51oCk04;
         bool bGoReadProtection;
 
         private System.ComponentModel.IContainer components;
@@ -79,7 +75,7 @@ namespace ML2Mini
             // A group entry has a null parent, and the entries that follow point to it. The order
             // of insertion is what places members under their header.
             ComboBoxItem group = new ComboBoxItem(StringTable.GetString(9970), ECUHelper.ECUType.GROUP_M_opE_17_9_7_op1, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             items.Add(new ComboBoxItem(StringTable.GetString(10048), ECUHelper.ECUType.ME17_9_7_VAZ, 0, false, StringTable.GetString(10076), group));
             items.Add(new ComboBoxItem(StringTable.GetString(10158), ECUHelper.ECUType.ME17_9_7_UAZ_M_E3, 0, false, StringTable.GetString(10076), group));
@@ -95,7 +91,7 @@ namespace ML2Mini
             items.Add(new ComboBoxItem(StringTable.GetString(10518), ECUHelper.ECUType.M7_9_8, 3, false, StringTable.GetString(10540), null));
 
             group = new ComboBoxItem(StringTable.GetString(10600), ECUHelper.ECUType.GROUP_M74_op5_opCAN, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             items.Add(new ComboBoxItem(StringTable.GetString(10644), ECUHelper.ECUType.M74_orCAN, 5, false, StringTable.GetString(10664), group));
             items.Add(new ComboBoxItem(StringTable.GetString(10720), ECUHelper.ECUType.M74_5, 5, false, StringTable.GetString(10734), group));
@@ -103,7 +99,7 @@ namespace ML2Mini
             items.Add(new ComboBoxItem(StringTable.GetString(10820), ECUHelper.ECUType.M74_5_Repair, 5, false, StringTable.GetString(10868), group));
 
             group = new ComboBoxItem(StringTable.GetString(9254), ECUHelper.ECUType.GROUP_M75, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             // The group header and its first member use the same display string, and they are told
             // apart only by the bIsGroup flag.
@@ -111,20 +107,20 @@ namespace ML2Mini
             items.Add(new ComboBoxItem(StringTable.GetString(10996), ECUHelper.ECUType.M75_Repair, 6, false, StringTable.GetString(11040), group));
 
             group = new ComboBoxItem(StringTable.GetString(11098), ECUHelper.ECUType.GROUP_Mikas12, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             items.Add(new ComboBoxItem(StringTable.GetString(11098), ECUHelper.ECUType.Mikas12, 6, false, StringTable.GetString(11118), group));
             items.Add(new ComboBoxItem(StringTable.GetString(11170), ECUHelper.ECUType.Mikas12_Repair, 6, false, StringTable.GetString(11224), group));
 
             group = new ComboBoxItem(StringTable.GetString(9282), ECUHelper.ECUType.GROUP_M86, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             items.Add(new ComboBoxItem(StringTable.GetString(11290), ECUHelper.ECUType.M86_NoProtect, 6, false, StringTable.GetString(11322), group));
             items.Add(new ComboBoxItem(StringTable.GetString(11366), ECUHelper.ECUType.M86_Protect, 6, false, StringTable.GetString(11322), group));
             items.Add(new ComboBoxItem(StringTable.GetString(11398), ECUHelper.ECUType.M86_Protect_Repair, 6, false, StringTable.GetString(11442), group));
 
             group = new ComboBoxItem(StringTable.GetString(11500), ECUHelper.ECUType.GROUP_Delphi, 65535, false, StringTable.GetString(10000), null);
-            group.bIsGroup = true;
+            group.GroupItem = true;
             items.Add(group);
             items.Add(new ComboBoxItem(StringTable.GetString(11516), ECUHelper.ECUType.Delphi_MR140, 7, false, StringTable.GetString(11530), group));
             items.Add(new ComboBoxItem(StringTable.GetString(11578), ECUHelper.ECUType.Delphi_HV240, 7, false, StringTable.GetString(11592), group));
@@ -140,7 +136,7 @@ namespace ML2Mini
             for (int i = 0; i < FormatComboBox.Items.Count; i++)
             {
                 ComboBoxItem oItem = (ComboBoxItem)FormatComboBox.Items[i];
-                oItem.bEnabled = false;
+                oItem.Available = false;
             }
 
             DiscoAPILib.IDevice device = new CoDiscoAPIClass();
@@ -180,19 +176,19 @@ namespace ML2Mini
                 ComboBoxItem oItem = (ComboBoxItem)FormatComboBox.Items[i];
                 // Group headers are enabled without a licence query. Their feature value of 65535
                 // is never passed to IsFeatureEnabled.
-                if (oItem.bIsGroup)
+                if (oItem.GroupItem)
                 {
-                    oItem.bEnabled = true;
+                    oItem.Available = true;
                     continue;
                 }
                 // Debug-only items are skipped here and so keep the false set in the first loop.
-                if (oItem.bOnlyDebug)
+                if (oItem.PermanentlyAvailable)
                     continue;
 
                 // The feature number is shared between types. All four M74 entries use 5, and M75,
                 // Mikas12 and M86 entries all use 6, so a single licence bit turns on every type
                 // that carries it.
-                oItem.bEnabled = senselock.IsFeatureEnabled(oItem.nFeature);
+                oItem.Available = senselock.IsFeatureEnabled(oItem.LicenseIndex);
             }
 
             senselock.Close();
@@ -219,7 +215,7 @@ namespace ML2Mini
                 if (carApi.IsConnected)
                     Disconnect();
                 else
-                    TryConnectDevice((ECUHelper.ECUType)selected.eECUType);
+                    TryConnectDevice((ECUHelper.ECUType)selected.Value);
             }
             catch (Exception)
             {
