@@ -155,7 +155,7 @@ namespace ML2Mini.Tests
         public void M798RegionsOfTheFullWrite()
         {
             EcuWriteHelper writer = new EcuWriteHelper(ECUType.M7_9_8);
-            object[] args = { 0u, 32767u, (ushort)99 };
+            object[] args;
             foreach (var region in new[] { (0u, 32767u, 0), (98304u, 655359u, 1), (786432u, 851967u, 2), (655360u, 786431u, 256) })
             {
                 args = new object[] { region.Item1, region.Item2, (ushort)99 };
