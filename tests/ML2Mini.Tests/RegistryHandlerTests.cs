@@ -43,8 +43,14 @@ namespace ML2Mini.Tests
 
         static IExchangeStorage Write(ECUHelper handler, long fileLength)
         {
+            string file;
+            return Write(handler, fileLength, out file);
+        }
+
+        static IExchangeStorage Write(ECUHelper handler, long fileLength, out string file)
+        {
             List<IExchangeStorage> sequence = new List<IExchangeStorage>();
-            string file = FileOfLength(fileLength);
+            file = FileOfLength(fileLength);
             Assert.True(handler.GenerateWriteSequence(ref sequence, new byte[0], file));
             Assert.Single(sequence);
             return sequence[0];
@@ -68,11 +74,10 @@ namespace ML2Mini.Tests
         public void ProtocolSequenceHelperWritesTheFileThatMatchesItsSize()
         {
             // A calibration file: 0x10000 bytes erased in 32768-byte and programmed in 4096-byte steps.
-            string file = FileOfLength(0x10000);
-            List<IExchangeStorage> sequence = new List<IExchangeStorage>();
-            Assert.True(Connected(new ProtocolSequenceHelper(ECUType.M75)).GenerateWriteSequence(ref sequence, new byte[0], file));
+            string file;
+            IExchangeStorage storage = Write(Connected(new ProtocolSequenceHelper(ECUType.M75)), 0x10000, out file);
             var expected = WriteHeader(file, 1).Concat(Lines("#2300#64#508", 3)).Concat(Lines("#2334#64#508", 16)).Concat(new[] { "#1580" });
-            Assert.Equal(expected, Scripts(sequence[0]));
+            Assert.Equal(expected, Scripts(storage));
 
             // A full image: only repair types write the boot part with the program.
             Assert.Equal(1u + 1 + 1 + 1 + 13 + 104 + 1, Write(Connected(new ProtocolSequenceHelper(ECUType.M74_5)), 0x80000).count);
@@ -92,11 +97,10 @@ namespace ML2Mini.Tests
         [Fact]
         public void EcuReadWriteProtocolWritesCalibrationFile()
         {
-            string file = FileOfLength(0x10000);
-            List<IExchangeStorage> sequence = new List<IExchangeStorage>();
-            Assert.True(Connected(new EcuReadWriteProtocol(ECUType.M86_NoProtect)).GenerateWriteSequence(ref sequence, new byte[0], file));
+            string file;
+            IExchangeStorage storage = Write(Connected(new EcuReadWriteProtocol(ECUType.M86_NoProtect)), 0x10000, out file);
             var expected = WriteHeader(file, 1).Concat(new[] { "#17648" }).Concat(Lines("#2300#64#508", 2)).Concat(Lines("#2334#64#508", 16)).Concat(new[] { "#1580" });
-            Assert.Equal(expected, Scripts(sequence[0]));
+            Assert.Equal(expected, Scripts(storage));
             Assert.Equal(1u + 1 + 1 + 1 + 16 + 128 + 1, Write(Connected(new EcuReadWriteProtocol(ECUType.M86_NoProtect)), 0x80000).count);
         }
 
@@ -112,12 +116,11 @@ namespace ML2Mini.Tests
         public void EcuProtocolHandlerWritesCalibrationBlocksAndFullFlash()
         {
             // The two calibration blocks are apart: each is erased and programmed on its own.
-            string file = FileOfLength(0x28000);
-            List<IExchangeStorage> sequence = new List<IExchangeStorage>();
-            Assert.True(Connected(new EcuProtocolHandler(ECUType.ME17_9_71)).GenerateWriteSequence(ref sequence, new byte[0], file));
+            string file;
+            IExchangeStorage storage = Write(Connected(new EcuProtocolHandler(ECUType.ME17_9_71)), 0x28000, out file);
             var expected = WriteHeader(file, 2).Concat(new[] { "#2136", "#2300#64#508" }).Concat(Lines("#2334#64#508", 8))
                 .Concat(Lines("#2300#64#508", 4)).Concat(Lines("#2334#64#508", 32)).Concat(new[] { "#1580" });
-            Assert.Equal(expected, Scripts(sequence[0]));
+            Assert.Equal(expected, Scripts(storage));
 
             // The full flash gets the eight fixed lines instead of chunked erases.
             List<string> full = Scripts(Write(Connected(new EcuProtocolHandler(ECUType.ME17_9_71)), 0x180000));
@@ -140,11 +143,10 @@ namespace ML2Mini.Tests
         [Fact]
         public void EcuDataReaderWritesTheEntryOfTheFilesLength()
         {
-            string file = FileOfLength(0x10000);
-            List<IExchangeStorage> sequence = new List<IExchangeStorage>();
-            Assert.True(Connected(new EcuDataReader(ECUType.M74_orCAN)).GenerateWriteSequence(ref sequence, new byte[0], file));
+            string file;
+            IExchangeStorage storage = Write(Connected(new EcuDataReader(ECUType.M74_orCAN)), 0x10000, out file);
             var expected = WriteHeader(file, 1).Concat(Lines("#2300#64#508", 2)).Concat(Lines("#2334#64#508", 16)).Concat(new[] { "#1580" });
-            Assert.Equal(expected, Scripts(sequence[0]));
+            Assert.Equal(expected, Scripts(storage));
             Assert.Equal(1u + 1 + 1 + 16 + 128 + 1, Write(Connected(new EcuDataReader(ECUType.M74_orCAN)), 0x80000).count);
         }
 
