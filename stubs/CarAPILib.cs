@@ -1,7 +1,8 @@
 // Stand-in for the vendor's CarAPIUtilities and CarAPILib COM libraries: the diagnostic adapter
 // and the link to the ECU. No device is behind it: opening the adapter succeeds, the link walks
 // through its states on a timer, and a queued storage is "sent" on a thread of its own that
-// reports every item as a step and then the whole storage as complete.
+// reports every item as a step and then the whole storage as complete, each time handing back
+// the data object that came with the request.
 using System.Threading;
 using CarAPILib;
 
@@ -219,14 +220,14 @@ namespace CarAPILib
         public event _ISequenceExecutorEvents_OnSequenceCompleteEventHandler OnSequenceComplete;
 
         // Runs on its own thread: one step per item of the storage, then the completion.
-        internal bool Run(IExchangeStorage storage)
+        internal bool Run(IExchangeStorage storage, object data)
         {
             CarExchangeStorageLib.IExchangeStorage items = (CarExchangeStorageLib.IExchangeStorage)storage;
             new Thread(delegate ()
             {
                 for (uint i = 0; i < items.count; i++)
-                    OnSequenceStep?.Invoke(storage, ((CarExchangeStorageLib.IExchangeData)items.get_Items(i)).Type.ToString(), i, items.count);
-                OnSequenceComplete?.Invoke(storage, "", true);
+                    OnSequenceStep?.Invoke(storage, data, i, items.count);
+                OnSequenceComplete?.Invoke(storage, data, true);
             }) { IsBackground = true }.Start();
             return true;
         }
@@ -312,17 +313,17 @@ namespace CarAPILib
             OnChangeConnectionState?.Invoke(state, progress);
         }
 
-        bool Send(IExchangeStorage storage)
+        bool Send(IExchangeStorage storage, object data)
         {
             exchangeStorage = storage;
-            return executor.Run(storage);
+            return executor.Run(storage, data);
         }
 
-        public bool ProcessExchangeKWP2000Request(IExchangeStorage storage, object data, bool flag, byte functionalAddressing, byte physicalAddressing) => Send(storage);
-        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag, byte ecuId, byte testerId) => Send(storage);
-        public bool ProcessExchangeISOTPRequest(IExchangeStorage storage, object data, bool flag, ushort functionalAddressing, ushort physicalAddressing) => Send(storage);
-        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag, ushort ecuId, ushort testerId) => Send(storage);
-        public bool ProcessExchangeScript(IExchangeStorage storage, object data, bool flag) => Send(storage);
-        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag) => Send(storage);
+        public bool ProcessExchangeKWP2000Request(IExchangeStorage storage, object data, bool flag, byte functionalAddressing, byte physicalAddressing) => Send(storage, data);
+        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag, byte ecuId, byte testerId) => Send(storage, null);
+        public bool ProcessExchangeISOTPRequest(IExchangeStorage storage, object data, bool flag, ushort functionalAddressing, ushort physicalAddressing) => Send(storage, data);
+        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag, ushort ecuId, ushort testerId) => Send(storage, null);
+        public bool ProcessExchangeScript(IExchangeStorage storage, object data, bool flag) => Send(storage, data);
+        public bool ProcessSequence(IExchangeStorage storage, object listener, bool flag) => Send(storage, null);
     }
 }

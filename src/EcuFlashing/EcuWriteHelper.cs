@@ -131,7 +131,7 @@ namespace EcuFlashing
             index = 0;
             // The boot area is treated as holding data as soon as one byte in the scanned range
             // differs from 255.
-            while (index < 32767)
+            while (index <= 32767)
             {
                 if (255 != data[index])
                 {

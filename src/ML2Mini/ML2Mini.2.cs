@@ -92,10 +92,13 @@ namespace ML2Mini
                 PrepareSequences();
                 ConfigureConnection();
 
-                // A failed Connect returns false with no message and without closing the device,
-                // unlike the other failure paths here.
+                // A failed Connect returns false with no message, closing the device as the other
+                // failure paths here do.
                 if (!connectionControl.Connect())
+                {
+                    carApi.CloseDevice();
                     return false;
+                }
             }
             catch (Exception)
             {

@@ -83,6 +83,7 @@ namespace ML2Mini
       args[3] = exchangeStorages.Count;
       // Appends " (" and the error text when there is any text; with no text nothing is appended.
       args[4] = "" == errorText ? "" : " (" + errorText;
+      StopExchangeTimer();
       MessageBox.Show(string.Concat(args));
       // Clearing the sequence ends it, so later calls return early until a new read or write sets
       // it again.
@@ -94,9 +95,9 @@ namespace ML2Mini
     {
       CarAPILib.IISO15765 isoConnectionControl = ((CarAPILib.IISO15765)(connectionControl));
       CarAPILib.IISOTP isotpExchange = ((CarAPILib.IISOTP)(connectionControl.Exchange));
-      // The end-of-sequence marker string is passed as the data object; PostStepUpdate and
-      // PostResultUpdate compare against the same string to skip their UI updates.
-      if(!isotpExchange.ProcessExchangeISOTPRequest(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_END_OF_SEQUENCE.ToString(), false
+      // No data object is passed, so the step and result updates differ from the end-of-sequence
+      // marker that PostStepUpdate and PostResultUpdate skip.
+      if(!isotpExchange.ProcessExchangeISOTPRequest(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), null, false
         , isoConnectionControl.FunctionalAddressing, isoConnectionControl.PhysicalAddressing))
         return false;
       return true;
@@ -106,7 +107,7 @@ namespace ML2Mini
     {
       CarAPILib.IKWP2000 kwpConnectionControl = ((CarAPILib.IKWP2000)(connectionControl));
       CarAPILib.IKWP2000Exchange kwpExchange = ((CarAPILib.IKWP2000Exchange)(connectionControl.Exchange));
-      if(!kwpExchange.ProcessExchangeKWP2000Request(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_END_OF_SEQUENCE.ToString(), false
+      if(!kwpExchange.ProcessExchangeKWP2000Request(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), null, false
         , kwpConnectionControl.FunctionalAddressing, kwpConnectionControl.PhysicalAddressing))
       {
         return false;
@@ -118,7 +119,7 @@ namespace ML2Mini
     {
       CarAPILib.IScript scriptConnectionControl = ((CarAPILib.IScript)(connectionControl));
       CarAPILib.IScriptExchange scriptExchange = ((CarAPILib.IScriptExchange)(connectionControl.Exchange));
-      if(!scriptExchange.ProcessExchangeScript(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), CarExchangeStorageLib.Packet_PacketType.PACKET_TYPE_END_OF_SEQUENCE.ToString(), false))
+      if(!scriptExchange.ProcessExchangeScript(((CarAPILib.IExchangeStorage)(exchangeStorages[currentIndex])), null, false))
       {
         return false;
       }
@@ -252,6 +253,7 @@ namespace ML2Mini
       // The whole file is read into memory, and the cast to int limits it to files under 2 GB.
       BinaryReader streamReader = new BinaryReader(((Stream)(File.OpenRead(openFileDialog.FileName))), Encoding.Default);
       streamArray = ((byte[])(streamReader.ReadBytes(((int)(streamReader.BaseStream.Length)))));
+      streamReader.Close();
       List <CarExchangeStorageLib.IExchangeStorage> sequence = new List<CarExchangeStorageLib.IExchangeStorage>();
       try
       {
@@ -267,6 +269,7 @@ namespace ML2Mini
         ServiceAPILib.CoLogHelper coLogHelper = new ServiceAPILib.CoLogHelperClass();
         coLogHelper.Log(ServiceAPILib.LogStringType.LOGSTRINGTYPE_ERROR, "Exception while creating script file: " + ex);
         coLogHelper.WriteScriptFileErrorToLog(openFileDialog.FileName, streamArray);
+        return;
       }
       currentIndex = 0;
       NUM51oCk04 = false;

@@ -55,6 +55,7 @@ namespace ML2Mini
 			bool connected = carApi.IsConnected;
 			Service dialog = new Service(connected, connectionControl);
 			dialog.ShowDialog();
+			dialog.Dispose();
 			// The list is rebuilt and the device opened only when there was no connection before
 			// the dialog opened.
 			if (!connected)
@@ -100,6 +101,7 @@ namespace ML2Mini
 				indent += 15f;
 			}
 			e.Graphics.DrawString(item.ToString(), font, brush, new RectangleF(e.Bounds.X + indent, e.Bounds.Y, e.Bounds.Width - indent, e.Bounds.Height));
+			font.Dispose();
 			e.DrawFocusRectangle();
 		}
 
@@ -137,10 +139,12 @@ namespace ML2Mini
 				StartButton.Enabled = false;
 				CancelButton.Enabled = false;
 			}
-			// Runs even when the item is null; SelectItemType then casts null and dereferences its
-			// Value.
-			UpdatePreview(item);
-			SelectItemType(item);
+			// Both read the item, so they are skipped when nothing is selected.
+			if (item != null)
+			{
+				UpdatePreview(item);
+				SelectItemType(item);
+			}
 		}
 
 		private void InvokeOnFormThread(object sender, EventArgs e)

@@ -217,8 +217,9 @@ namespace ML2Mini
                 else
                     TryConnectDevice((ECUHelper.ECUType)selected.Value);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
     }

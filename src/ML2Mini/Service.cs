@@ -202,7 +202,7 @@ namespace ML2Mini
       // 
       // saveFileDialog
       // 
-      this.saveFileDialog.DefaultExt = "*.log";
+      this.saveFileDialog.DefaultExt = "log";
       this.saveFileDialog.Filter = "*.log|*.*";
       // 
       // Service

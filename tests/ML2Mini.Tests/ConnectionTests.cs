@@ -129,6 +129,20 @@ namespace ML2Mini.Tests
         }
 
         [Fact]
+        public void WriteOfAnImageTheHandlerCannotBuildQueuesNothing()
+        {
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                Private.Set(form, "ecuHelper", new Me17WriteProtocol(ECUType.ME17_9_7_VAZ));
+                // The file holds the first block only, so building the second one throws.
+                Support.AnswerFileDialog(Private.Get<OpenFileDialog>(form, "openFileDialog"), Support.FileOfLength(0x8000));
+                Private.Call(form, "OnWriteClick", null, System.EventArgs.Empty);
+                Assert.Null(Private.Get<List<Storage>>(form, "exchangeStorages"));
+            }
+        }
+
+        [Fact]
         public void HandlerThatRejectsTheUnitDisconnects()
         {
             using (MainForm form = ConnectBehindTheLicence(ECUType.M7_9_8))

@@ -74,6 +74,19 @@ namespace ML2Mini.Tests
             return path;
         }
 
+        /// <summary>Answers the next file dialog (Mono's) as a user would: types the path and presses its button.</summary>
+        public static void AnswerFileDialog(FileDialog dialog, string path)
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                timer.Dispose();
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog)).PerformClick();
+            };
+            timer.Start();
+        }
+
         /// <summary>A handler for the type, connected to a fresh API as TryConnectDevice does.</summary>
         public static T Connected<T>(T handler) where T : ECUHelper
         {
