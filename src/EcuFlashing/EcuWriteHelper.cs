@@ -14,7 +14,7 @@ namespace EcuFlashing
         [MethodImpl(MethodImplOptions.NoInlining)]
         public EcuWriteHelper(ECUType ecuType) : base(ecuType)
         {
-            channel = new YDUFlSYlJnwfqAN0hK.ProtocolChannel();
+            channel = new ProtocolChannel();
         }
 
         public override ECUFunctions[] ecuFunctions
@@ -59,7 +59,7 @@ namespace EcuFlashing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool SendProtocolCommand(Object protocolChannel, Object storage, Byte command, Object request, Object response, Boolean flag)
         {
-            return ((YDUFlSYlJnwfqAN0hK.ProtocolChannel)protocolChannel).iPtkA6WkEr((IExchangeStorage)storage, command, (byte[])request, (byte[])response, flag);
+            return ((ProtocolChannel)protocolChannel).iPtkA6WkEr((IExchangeStorage)storage, command, (byte[])request, (byte[])response, flag);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

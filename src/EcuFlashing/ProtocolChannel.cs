@@ -1,6 +1,6 @@
 using CarExchangeStorageLib;
 
-namespace YDUFlSYlJnwfqAN0hK
+namespace EcuFlashing
 {
     /// <summary>
     /// Queues KWP2000 requests with the response they expect.
