@@ -59,7 +59,7 @@ namespace EcuFlashing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool SendProtocolCommand(Object protocolChannel, Object storage, Byte command, Object request, Object response, Boolean flag)
         {
-            return ((ProtocolChannel)protocolChannel).iPtkA6WkEr((IExchangeStorage)storage, command, (byte[])request, (byte[])response, flag);
+            return ((ProtocolChannel)protocolChannel).AddRequest((IExchangeStorage)storage, command, (byte[])request, (byte[])response, flag);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -12,7 +12,7 @@ namespace EcuFlashing
         /// exchange when scriptable is set so that script events can be attached to it. A null
         /// request or expected response leaves that packet unset.
         /// </summary>
-        public bool iPtkA6WkEr(IExchangeStorage storage, byte sid, byte[] request, byte[] expected, bool scriptable)
+        public bool AddRequest(IExchangeStorage storage, byte sid, byte[] request, byte[] expected, bool scriptable)
         {
             IGeneralExchangeData exchange = new CoExchangeDataClass();
             IKWP2000Packet packet = new CoKWP2000PacketClass();

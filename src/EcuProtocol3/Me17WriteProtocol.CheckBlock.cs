@@ -16,7 +16,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 	/// (SID 51). With cycleRequired the wait script gets cycleTimeout, as EraseBlock does.
 	/// </summary>
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-	private bool zbuqFcTMTU(IExchangeStorage exchanges, uint startAddress, uint endAddress, byte[] ReceivedData, uint destinationAddress, bool cycleRequired, double cycleTimeout)
+	private bool CheckBlock(IExchangeStorage exchanges, uint startAddress, uint endAddress, byte[] ReceivedData, uint destinationAddress, bool cycleRequired, double cycleTimeout)
 	{
 		if (!IsAddressRangeValid(startAddress, endAddress))
 		{

@@ -170,7 +170,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 		}
 		// The check step runs only when requestRequired is true. cycleRequired and cycleTimeout
 		// are used only by that step.
-		if (requestRequired && !zbuqFcTMTU(exchanges, startAddress, writeEndAddress, ReceivedData, destinationAddress, cycleRequired, cycleTimeout))
+		if (requestRequired && !CheckBlock(exchanges, startAddress, writeEndAddress, ReceivedData, destinationAddress, cycleRequired, cycleTimeout))
 		{
 			return false;
 		}

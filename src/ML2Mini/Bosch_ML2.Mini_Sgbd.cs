@@ -598,7 +598,7 @@ namespace ML2Mini
 
         /// <summary>
         /// A null list throws NullReferenceException here. This means the per-file generators
-        /// require qT7WADFGit to set streamCache.
+        /// require ResolveEntries to set streamCache.
         /// </summary>
         internal static int GetGroupCount(object entries)
         {

@@ -10,7 +10,7 @@ namespace ML2Mini
   {
     /// <summary>
     /// Starts the step at currentIndex. Callers must set exchangeStorages, currentIndex and clear
-    /// NUM51oCk04 first; while NUM51oCk04 is true a step is in flight and further calls return at
+    /// stepInFlight first; while stepInFlight is true a step is in flight and further calls return at
     /// once.
     /// </summary>
     private void RunExchange()
@@ -19,7 +19,7 @@ namespace ML2Mini
         return;
       if(exchangeStorages.Count == 0)
         return;
-      if(NUM51oCk04)
+      if(stepInFlight)
         return;
       if(exchangeStorages[currentIndex].count == 0U)
         return;
@@ -67,11 +67,11 @@ namespace ML2Mini
       }
 
       // Success here only means the request was accepted; the outcome arrives later through
-      // PostResultUpdate, and NUM51oCk04 blocks a resend until then.
+      // PostResultUpdate, and stepInFlight blocks a resend until then.
       if(asyncResult)
       {
         infoLabel.Text = (currentIndex+1) + "/" + exchangeStorages.Count;
-        NUM51oCk04 = true;
+        stepInFlight = true;
         return;
       }
 
@@ -88,7 +88,7 @@ namespace ML2Mini
       // Clearing the sequence ends it, so later calls return early until a new read or write sets
       // it again.
       exchangeStorages = null;
-      NUM51oCk04 = false;
+      stepInFlight = false;
     }
 
     private bool TryIso15765Exchange()
@@ -157,7 +157,7 @@ namespace ML2Mini
     }
 
     /// <summary>
-    /// On success it advances currentIndex and clears NUM51oCk04 so the next RunExchange call sends
+    /// On success it advances currentIndex and clears stepInFlight so the next RunExchange call sends
     /// the following step; after the last step it clears the sequence.
     /// </summary>
     private void BeginExchange(bool succeeded)
@@ -168,11 +168,11 @@ namespace ML2Mini
         if(((exchangeStorages != null) && ((currentIndex < (exchangeStorages.Count - 1)))))
         {
           currentIndex ++;
-          NUM51oCk04 = false;
+          stepInFlight = false;
           return;
         }
         exchangeStorages = null;
-        NUM51oCk04 = false;
+        stepInFlight = false;
         infoLabel.Text = "";
         StopExchangeTimer();
         MessageBox.Show("Sequence finished");
@@ -201,7 +201,7 @@ namespace ML2Mini
         }
       }
       exchangeStorages = null;
-      NUM51oCk04 = false;
+      stepInFlight = false;
       infoLabel.Text = "";
     }
 
@@ -235,7 +235,7 @@ namespace ML2Mini
       else
       {
         currentIndex = 0;
-        NUM51oCk04 = false;
+        stepInFlight = false;
         exchangeStorages = tmpExchangeStorageSequence;
       }
     }
@@ -272,7 +272,7 @@ namespace ML2Mini
         return;
       }
       currentIndex = 0;
-      NUM51oCk04 = false;
+      stepInFlight = false;
       exchangeStorages = sequence;
     }
   }

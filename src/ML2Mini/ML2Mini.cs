@@ -29,7 +29,7 @@ namespace ML2Mini
         private List<CarExchangeStorageLib.IExchangeStorage> exchangeStorages;
 
         private int currentIndex;
-        private bool NUM51oCk04;
+        private bool stepInFlight;
         bool bGoReadProtection;
 
         private System.ComponentModel.IContainer components;

@@ -43,7 +43,7 @@ namespace ML2Mini.Tests
         static void Queue(MainForm form, List<Storage> storages)
         {
             Private.Set(form, "currentIndex", 0);
-            Private.Set(form, "NUM51oCk04", false);
+            Private.Set(form, "stepInFlight", false);
             Private.Set(form, "exchangeStorages", storages);
         }
 
@@ -102,12 +102,12 @@ namespace ML2Mini.Tests
                     Queue(form, storages);
                     Private.Call(form, "RunExchange");
                     Assert.Same(storages[0], control.Exchange.exchangeStorage);
-                    Assert.True(Private.Get<bool>(form, "NUM51oCk04"));
+                    Assert.True(Private.Get<bool>(form, "stepInFlight"));
                     Assert.Equal("1/1", Private.Get<Label>(form, "infoLabel").Text);
 
                     // A step in flight holds back the next send.
                     Queue(form, new List<Storage>(storages));
-                    Private.Set(form, "NUM51oCk04", true);
+                    Private.Set(form, "stepInFlight", true);
                     Private.Call(form, "RunExchange");
                     Assert.Same(storages[0], control.Exchange.exchangeStorage);
                 }
@@ -121,10 +121,10 @@ namespace ML2Mini.Tests
             using (MainForm form = new MainForm())
             {
                 Queue(form, new List<Storage> { new CarExchangeStorageLib.CoExchangeStorageClass(), new CarExchangeStorageLib.CoExchangeStorageClass() });
-                Private.Set(form, "NUM51oCk04", true);
+                Private.Set(form, "stepInFlight", true);
                 Private.Call(form, "BeginExchange", true);
                 Assert.Equal(1, Private.Get<int>(form, "currentIndex"));
-                Assert.False(Private.Get<bool>(form, "NUM51oCk04"));
+                Assert.False(Private.Get<bool>(form, "stepInFlight"));
             }
         }
 
