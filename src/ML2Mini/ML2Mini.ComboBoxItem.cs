@@ -67,7 +67,7 @@ namespace ML2Mini
         /// <summary>
         /// Pairs a control-unit response with the data it carries.
         /// </summary>
-        private struct EcuJob
+        private struct PageEntry
         {
             public HtmlElement Response;
             public object Payload;

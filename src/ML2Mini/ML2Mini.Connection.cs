@@ -191,11 +191,11 @@ namespace ML2Mini
             // enumerating the live key collection would throw.
             foreach (int type in pageEntries.Keys.ToArray())
             {
-                EcuJob info = pageEntries[type];
+                PageEntry info = pageEntries[type];
                 info.Response.InnerText = "-";
                 info.Payload = null;
-                // EcuJob is written back after the change, which keeps the new Payload even if
-                // EcuJob is a value type.
+                // PageEntry is written back after the change, which keeps the new Payload even if
+                // PageEntry is a value type.
                 pageEntries[type] = info;
             }
 
@@ -205,7 +205,7 @@ namespace ML2Mini
         private void BuildPageReport()
         {
             string status = "";
-            foreach (EcuJob info in pageEntries.Values.ToArray())
+            foreach (PageEntry info in pageEntries.Values.ToArray())
             {
                 if (info.Payload == null)
                     continue;
@@ -234,7 +234,7 @@ namespace ML2Mini
             if (pageEntries[type].Payload == data)
                 return;
 
-            EcuJob info = pageEntries[type];
+            PageEntry info = pageEntries[type];
             info.Payload = data;
             pageEntries[type] = info;
 
@@ -259,8 +259,8 @@ namespace ML2Mini
 
                 case ConnectionState.CS_HANDLEECU:
                     statusLabel.Text = "Работа с блоком управления";
-                    BrowseButton.Text = "Отключиться";
-                    FormatComboBox.Enabled = false;
+                    ConnectButton.Text = "Отключиться";
+                    EcuTypeComboBox.Enabled = false;
 
                     string error = null;
                     // When the handler rejects the connected unit, the link is torn down, and the
@@ -297,8 +297,8 @@ namespace ML2Mini
 
                 case ConnectionState.CS_DISCONNECTED:
                     statusLabel.Text = "Связь отсутствует";
-                    BrowseButton.Text = "Подключиться";
-                    FormatComboBox.Enabled = true;
+                    ConnectButton.Text = "Подключиться";
+                    EcuTypeComboBox.Enabled = true;
                     break;
             }
 

@@ -41,7 +41,7 @@ namespace ML2Mini
 			TopMost = ((CheckBox)sender).Checked;
 		}
 
-		private void StatusLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+		private void ServiceLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
 			// A right click opens the service window modeless and always passes true for the first
 			// argument, whatever the connection state; afterwards the unit list is not
@@ -110,24 +110,24 @@ namespace ML2Mini
 			ComboBoxItem item = (ComboBoxItem)((ComboBox)sender).SelectedItem;
 			if (item != null && item.IsSelectable)
 			{
-				BrowseButton.Enabled = true;
+				ConnectButton.Enabled = true;
 				ECUHelper ecuHelper = CreateEcuHandler((ECUHelper.ECUType)item.Value);
 				if (ecuHelper != null)
 				{
 					// Both buttons start disabled and are enabled only for functions the helper
 					// reports; a null helper leaves them as they were.
-					StartButton.Enabled = false;
-					CancelButton.Enabled = false;
+					WriteButton.Enabled = false;
+					ReadButton.Enabled = false;
 					ECUHelper.ECUFunctions[] functions = ecuHelper.ecuFunctions;
 					for (int i = 0; i < functions.Length; i++)
 					{
 						switch (functions[i])
 						{
 						case ECUHelper.ECUFunctions.Read:
-							CancelButton.Enabled = true;
+							ReadButton.Enabled = true;
 							break;
 						case ECUHelper.ECUFunctions.Write:
-							StartButton.Enabled = true;
+							WriteButton.Enabled = true;
 							break;
 						}
 					}
@@ -135,9 +135,9 @@ namespace ML2Mini
 			}
 			else
 			{
-				BrowseButton.Enabled = false;
-				StartButton.Enabled = false;
-				CancelButton.Enabled = false;
+				ConnectButton.Enabled = false;
+				WriteButton.Enabled = false;
+				ReadButton.Enabled = false;
 			}
 			// Both read the item, so they are skipped when nothing is selected.
 			if (item != null)
@@ -157,20 +157,20 @@ namespace ML2Mini
 
 		private void ComboBoxKeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (FormatComboBox.SelectedItem == null)
+			if (EcuTypeComboBox.SelectedItem == null)
 			{
 				return;
 			}
 			char keyChar = e.KeyChar;
 			// Enter connects if needed and Escape (27) disconnects; both then move focus to the
-			// browse button.
+			// connect button.
 			if (keyChar == '\r')
 			{
 				if (!carApi.IsConnected)
 				{
-					TryConnectDevice((ECUHelper.ECUType)((ComboBoxItem)FormatComboBox.SelectedItem).Value);
+					TryConnectDevice((ECUHelper.ECUType)((ComboBoxItem)EcuTypeComboBox.SelectedItem).Value);
 				}
-				BrowseButton.Focus();
+				ConnectButton.Focus();
 			}
 			else if (keyChar == (char)27)
 			{
@@ -178,7 +178,7 @@ namespace ML2Mini
 				{
 					Disconnect();
 				}
-				BrowseButton.Focus();
+				ConnectButton.Focus();
 			}
 		}
 
@@ -193,19 +193,19 @@ namespace ML2Mini
 			{
 				PreviewBrowser.Visible = true;
 				Size = new Size(700, 800);
-				if (FormatComboBox.SelectedItem != null)
+				if (EcuTypeComboBox.SelectedItem != null)
 				{
-					ComboBoxItem item = (ComboBoxItem)FormatComboBox.SelectedItem;
+					ComboBoxItem item = (ComboBoxItem)EcuTypeComboBox.SelectedItem;
 					UpdatePreview(item);
 				}
 				BuildPageReport();
-				SecondLinkLabel.Text = StringTable.GetString(13640);
+				BrowserLinkLabel.Text = StringTable.GetString(13640);
 			}
 			else
 			{
 				PreviewBrowser.Visible = false;
 				Size = new Size(300, 165);
-				SecondLinkLabel.Text = StringTable.GetString(13678);
+				BrowserLinkLabel.Text = StringTable.GetString(13678);
 			}
 		}
 
@@ -253,13 +253,13 @@ namespace ML2Mini
 		private void RebuildComboItems()
 		{
 			int lastType = Settings.Default.LastECUType;
-			foreach (object item in FormatComboBox.Items)
+			foreach (object item in EcuTypeComboBox.Items)
 			{
 				// Selects the first item whose value matches the saved type; with no match the
 				// selection stays unchanged.
 				if ((int)((ComboBoxItem)item).Value == lastType)
 				{
-					FormatComboBox.SelectedItem = item;
+					EcuTypeComboBox.SelectedItem = item;
 					break;
 				}
 			}
@@ -268,7 +268,7 @@ namespace ML2Mini
 		private void TimerTick(object sender, EventArgs e)
 		{
 			TimeSpan elapsed = stopwatch.Elapsed;
-			TitleLabel.Text = string.Format(StringTable.GetString(13846), elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
+			ElapsedTimeLabel.Text = string.Format(StringTable.GetString(13846), elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
 		}
 
 		protected override void Dispose(bool disposing)

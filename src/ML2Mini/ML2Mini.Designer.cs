@@ -9,17 +9,17 @@ namespace ML2Mini
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.FormatComboBox = new System.Windows.Forms.ComboBox();
-            this.BrowseButton = new System.Windows.Forms.Button();
-            this.CancelButton = new System.Windows.Forms.Button();
-            this.StartButton = new System.Windows.Forms.Button();
+            this.EcuTypeComboBox = new System.Windows.Forms.ComboBox();
+            this.ConnectButton = new System.Windows.Forms.Button();
+            this.ReadButton = new System.Windows.Forms.Button();
+            this.WriteButton = new System.Windows.Forms.Button();
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.statusLabel = new System.Windows.Forms.Label();
-            this.infoLabel = new System.Windows.Forms.Label();
-            this.TitleLabel = new System.Windows.Forms.Label();
-            this.OptionCheckBox = new System.Windows.Forms.CheckBox();
-            this.FirstLinkLabel = new System.Windows.Forms.LinkLabel();
-            this.SecondLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.stepLabel = new System.Windows.Forms.Label();
+            this.ElapsedTimeLabel = new System.Windows.Forms.Label();
+            this.TopMostCheckBox = new System.Windows.Forms.CheckBox();
+            this.ServiceLinkLabel = new System.Windows.Forms.LinkLabel();
+            this.BrowserLinkLabel = new System.Windows.Forms.LinkLabel();
             this.messageLabel = new System.Windows.Forms.Label();
             this.PreviewBrowser = new System.Windows.Forms.WebBrowser();
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
@@ -27,49 +27,49 @@ namespace ML2Mini
             this.RefreshTimer = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
             // 
-            // FormatComboBox
+            // EcuTypeComboBox
             // 
-            this.FormatComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
-            this.FormatComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.FormatComboBox.FormattingEnabled = true;
-            this.FormatComboBox.Location = new System.Drawing.Point(12, 12);
-            this.FormatComboBox.Name = "FormatComboBox";
-            this.FormatComboBox.Size = new System.Drawing.Size(260, 21);
-            this.FormatComboBox.TabIndex = 0;
-            this.FormatComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.ComboBoxDrawItem);
-            this.FormatComboBox.SelectedIndexChanged += new System.EventHandler(this.RefreshFunctionButtons);
-            this.FormatComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.ComboBoxKeyPress);
-            this.FormatComboBox.DropDownClosed += new System.EventHandler(this.InvokeOnFormThread);
+            this.EcuTypeComboBox.DrawMode = System.Windows.Forms.DrawMode.OwnerDrawFixed;
+            this.EcuTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.EcuTypeComboBox.FormattingEnabled = true;
+            this.EcuTypeComboBox.Location = new System.Drawing.Point(12, 12);
+            this.EcuTypeComboBox.Name = "EcuTypeComboBox";
+            this.EcuTypeComboBox.Size = new System.Drawing.Size(260, 21);
+            this.EcuTypeComboBox.TabIndex = 0;
+            this.EcuTypeComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.ComboBoxDrawItem);
+            this.EcuTypeComboBox.SelectedIndexChanged += new System.EventHandler(this.RefreshFunctionButtons);
+            this.EcuTypeComboBox.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.ComboBoxKeyPress);
+            this.EcuTypeComboBox.DropDownClosed += new System.EventHandler(this.InvokeOnFormThread);
             // 
-            // BrowseButton
+            // ConnectButton
             // 
-            this.BrowseButton.Location = new System.Drawing.Point(12, 39);
-            this.BrowseButton.Name = "BrowseButton";
-            this.BrowseButton.Size = new System.Drawing.Size(96, 23);
-            this.BrowseButton.TabIndex = 1;
-            this.BrowseButton.Text = "Подключиться";
-            this.BrowseButton.UseVisualStyleBackColor = true;
-            this.BrowseButton.Click += new System.EventHandler(this.ReadButtonClick);
+            this.ConnectButton.Location = new System.Drawing.Point(12, 39);
+            this.ConnectButton.Name = "ConnectButton";
+            this.ConnectButton.Size = new System.Drawing.Size(96, 23);
+            this.ConnectButton.TabIndex = 1;
+            this.ConnectButton.Text = "Подключиться";
+            this.ConnectButton.UseVisualStyleBackColor = true;
+            this.ConnectButton.Click += new System.EventHandler(this.ConnectButtonClick);
             // 
-            // CancelButton
+            // ReadButton
             // 
-            this.CancelButton.Location = new System.Drawing.Point(114, 39);
-            this.CancelButton.Name = "CancelButton";
-            this.CancelButton.Size = new System.Drawing.Size(76, 23);
-            this.CancelButton.TabIndex = 2;
-            this.CancelButton.Text = "Чтение";
-            this.CancelButton.UseVisualStyleBackColor = true;
-            this.CancelButton.Click += new System.EventHandler(this.OnReadClick);
+            this.ReadButton.Location = new System.Drawing.Point(114, 39);
+            this.ReadButton.Name = "ReadButton";
+            this.ReadButton.Size = new System.Drawing.Size(76, 23);
+            this.ReadButton.TabIndex = 2;
+            this.ReadButton.Text = "Чтение";
+            this.ReadButton.UseVisualStyleBackColor = true;
+            this.ReadButton.Click += new System.EventHandler(this.OnReadClick);
             // 
-            // StartButton
+            // WriteButton
             // 
-            this.StartButton.Location = new System.Drawing.Point(196, 39);
-            this.StartButton.Name = "StartButton";
-            this.StartButton.Size = new System.Drawing.Size(76, 23);
-            this.StartButton.TabIndex = 3;
-            this.StartButton.Text = "Запись";
-            this.StartButton.UseVisualStyleBackColor = true;
-            this.StartButton.Click += new System.EventHandler(this.OnWriteClick);
+            this.WriteButton.Location = new System.Drawing.Point(196, 39);
+            this.WriteButton.Name = "WriteButton";
+            this.WriteButton.Size = new System.Drawing.Size(76, 23);
+            this.WriteButton.TabIndex = 3;
+            this.WriteButton.Text = "Запись";
+            this.WriteButton.UseVisualStyleBackColor = true;
+            this.WriteButton.Click += new System.EventHandler(this.OnWriteClick);
             // 
             // progressBar
             // 
@@ -85,46 +85,46 @@ namespace ML2Mini
             this.statusLabel.Name = "statusLabel";
             this.statusLabel.Text = "Связь отсутствует";
             // 
-            // infoLabel
+            // stepLabel
             // 
-            this.infoLabel.AutoSize = true;
-            this.infoLabel.Location = new System.Drawing.Point(170, 84);
-            this.infoLabel.Name = "infoLabel";
+            this.stepLabel.AutoSize = true;
+            this.stepLabel.Location = new System.Drawing.Point(170, 84);
+            this.stepLabel.Name = "stepLabel";
             // 
-            // TitleLabel
+            // ElapsedTimeLabel
             // 
-            this.TitleLabel.AutoSize = true;
-            this.TitleLabel.Location = new System.Drawing.Point(220, 84);
-            this.TitleLabel.Name = "TitleLabel";
+            this.ElapsedTimeLabel.AutoSize = true;
+            this.ElapsedTimeLabel.Location = new System.Drawing.Point(220, 84);
+            this.ElapsedTimeLabel.Name = "ElapsedTimeLabel";
             // 
-            // OptionCheckBox
+            // TopMostCheckBox
             // 
-            this.OptionCheckBox.AutoSize = true;
-            this.OptionCheckBox.Location = new System.Drawing.Point(12, 102);
-            this.OptionCheckBox.Name = "OptionCheckBox";
-            this.OptionCheckBox.TabIndex = 5;
-            this.OptionCheckBox.Text = "Поверх окон";
-            this.OptionCheckBox.UseVisualStyleBackColor = true;
-            this.OptionCheckBox.CheckedChanged += new System.EventHandler(this.CheckBoxCheckedChanged);
+            this.TopMostCheckBox.AutoSize = true;
+            this.TopMostCheckBox.Location = new System.Drawing.Point(12, 102);
+            this.TopMostCheckBox.Name = "TopMostCheckBox";
+            this.TopMostCheckBox.TabIndex = 5;
+            this.TopMostCheckBox.Text = "Поверх окон";
+            this.TopMostCheckBox.UseVisualStyleBackColor = true;
+            this.TopMostCheckBox.CheckedChanged += new System.EventHandler(this.CheckBoxCheckedChanged);
             // 
-            // FirstLinkLabel
+            // ServiceLinkLabel
             // 
-            this.FirstLinkLabel.AutoSize = true;
-            this.FirstLinkLabel.Location = new System.Drawing.Point(130, 104);
-            this.FirstLinkLabel.Name = "FirstLinkLabel";
-            this.FirstLinkLabel.TabIndex = 6;
-            this.FirstLinkLabel.TabStop = true;
-            this.FirstLinkLabel.Text = "Сервис";
-            this.FirstLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.StatusLinkClicked);
+            this.ServiceLinkLabel.AutoSize = true;
+            this.ServiceLinkLabel.Location = new System.Drawing.Point(130, 104);
+            this.ServiceLinkLabel.Name = "ServiceLinkLabel";
+            this.ServiceLinkLabel.TabIndex = 6;
+            this.ServiceLinkLabel.TabStop = true;
+            this.ServiceLinkLabel.Text = "Сервис";
+            this.ServiceLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ServiceLinkClicked);
             // 
-            // SecondLinkLabel
+            // BrowserLinkLabel
             // 
-            this.SecondLinkLabel.AutoSize = true;
-            this.SecondLinkLabel.Location = new System.Drawing.Point(190, 104);
-            this.SecondLinkLabel.Name = "SecondLinkLabel";
-            this.SecondLinkLabel.TabIndex = 7;
-            this.SecondLinkLabel.TabStop = true;
-            this.SecondLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.BrowserLinkClicked);
+            this.BrowserLinkLabel.AutoSize = true;
+            this.BrowserLinkLabel.Location = new System.Drawing.Point(190, 104);
+            this.BrowserLinkLabel.Name = "BrowserLinkLabel";
+            this.BrowserLinkLabel.TabIndex = 7;
+            this.BrowserLinkLabel.TabStop = true;
+            this.BrowserLinkLabel.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.BrowserLinkClicked);
             // 
             // messageLabel
             // 
@@ -151,17 +151,17 @@ namespace ML2Mini
             // 
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(684, 761);
-            this.Controls.Add(this.FormatComboBox);
-            this.Controls.Add(this.BrowseButton);
-            this.Controls.Add(this.CancelButton);
-            this.Controls.Add(this.StartButton);
+            this.Controls.Add(this.EcuTypeComboBox);
+            this.Controls.Add(this.ConnectButton);
+            this.Controls.Add(this.ReadButton);
+            this.Controls.Add(this.WriteButton);
             this.Controls.Add(this.progressBar);
             this.Controls.Add(this.statusLabel);
-            this.Controls.Add(this.infoLabel);
-            this.Controls.Add(this.TitleLabel);
-            this.Controls.Add(this.OptionCheckBox);
-            this.Controls.Add(this.FirstLinkLabel);
-            this.Controls.Add(this.SecondLinkLabel);
+            this.Controls.Add(this.stepLabel);
+            this.Controls.Add(this.ElapsedTimeLabel);
+            this.Controls.Add(this.TopMostCheckBox);
+            this.Controls.Add(this.ServiceLinkLabel);
+            this.Controls.Add(this.BrowserLinkLabel);
             this.Controls.Add(this.messageLabel);
             this.Controls.Add(this.PreviewBrowser);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;

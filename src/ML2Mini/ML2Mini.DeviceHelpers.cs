@@ -280,9 +280,9 @@ public partial class ML2Mini : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static int GetParameterCount(object jobs)
+	internal static int GetParameterCount(object entries)
 	{
-		return ((Dictionary<int, EcuJob>)jobs).Count;
+		return ((Dictionary<int, PageEntry>)entries).Count;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -70,7 +70,7 @@ namespace ML2Mini
       // PostResultUpdate, and stepInFlight blocks a resend until then.
       if(asyncResult)
       {
-        infoLabel.Text = (currentIndex+1) + "/" + exchangeStorages.Count;
+        stepLabel.Text = (currentIndex+1) + "/" + exchangeStorages.Count;
         stepInFlight = true;
         return;
       }
@@ -173,7 +173,7 @@ namespace ML2Mini
         }
         exchangeStorages = null;
         stepInFlight = false;
-        infoLabel.Text = "";
+        stepLabel.Text = "";
         StopExchangeTimer();
         MessageBox.Show("Sequence finished");
         return;
@@ -202,7 +202,7 @@ namespace ML2Mini
       }
       exchangeStorages = null;
       stepInFlight = false;
-      infoLabel.Text = "";
+      stepLabel.Text = "";
     }
 
     private void StopExchangeTimer()
@@ -219,8 +219,8 @@ namespace ML2Mini
         MessageBox.Show("No ECU configuration available.", Constants.Errors.ERROR_CAPTION);
         return;
       }
-      // The default name is the chosen format plus a timestamp such as "_20240131_142500".
-      saveFileDialog.FileName = FormatComboBox.Text + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
+      // The default name is the chosen ECU type plus a timestamp such as "_20240131_142500".
+      saveFileDialog.FileName = EcuTypeComboBox.Text + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss");
       if((saveFileDialog.ShowDialog() != DialogResult.OK))
         return;
       tmpExchangeStorageSequence = new List<CarExchangeStorageLib.IExchangeStorage>();

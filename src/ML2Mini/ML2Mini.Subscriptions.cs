@@ -39,7 +39,7 @@ namespace ML2Mini
                     continue;
                 int tag = GetParameterCount(pageEntries);
                 SetResponseTag(parameter, tag);
-                EcuJob job = new EcuJob();
+                PageEntry job = new PageEntry();
                 job.Response = element;
                 pageEntries[tag] = job;
                 SubscribeValueChanged(parameter, new _IResponseParameterEvents_OnChangeValueEventHandler(SetPageValue));
@@ -66,7 +66,7 @@ namespace ML2Mini
         private List<object> GetResponseParameters()
         {
             List<object> parameters = new List<object>();
-            object group = FindGroup(GetGroupsList(GetParameters(GetProtocol(carApi.protocolManager))), GetItemHelpPath(FormatComboBox.SelectedItem));
+            object group = FindGroup(GetGroupsList(GetParameters(GetProtocol(carApi.protocolManager))), GetItemHelpPath(EcuTypeComboBox.SelectedItem));
             if (group == null)
                 return parameters;
             object units = GetUnitsList(group);

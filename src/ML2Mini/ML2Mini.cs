@@ -24,7 +24,7 @@ namespace ML2Mini
         ECUHelper ecuHelper;
 
 
-        Dictionary<int, EcuJob> pageEntries;
+        Dictionary<int, PageEntry> pageEntries;
 
         private List<CarExchangeStorageLib.IExchangeStorage> exchangeStorages;
 
@@ -33,19 +33,19 @@ namespace ML2Mini
         bool bGoReadProtection;
 
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.Button BrowseButton;
+        private System.Windows.Forms.Button ConnectButton;
         private System.Windows.Forms.Label statusLabel;
         private System.Windows.Forms.ProgressBar progressBar;
-        private System.Windows.Forms.Button StartButton;
+        private System.Windows.Forms.Button WriteButton;
         private System.Windows.Forms.OpenFileDialog openFileDialog;
-        private System.Windows.Forms.ComboBox FormatComboBox;
-        private System.Windows.Forms.Label TitleLabel;
-        private System.Windows.Forms.Label infoLabel;
-        private System.Windows.Forms.CheckBox OptionCheckBox;
-        private System.Windows.Forms.LinkLabel FirstLinkLabel;
+        private System.Windows.Forms.ComboBox EcuTypeComboBox;
+        private System.Windows.Forms.Label ElapsedTimeLabel;
+        private System.Windows.Forms.Label stepLabel;
+        private System.Windows.Forms.CheckBox TopMostCheckBox;
+        private System.Windows.Forms.LinkLabel ServiceLinkLabel;
         private System.Windows.Forms.WebBrowser PreviewBrowser;
-        private System.Windows.Forms.LinkLabel SecondLinkLabel;
-        private new System.Windows.Forms.Button CancelButton;
+        private System.Windows.Forms.LinkLabel BrowserLinkLabel;
+        private System.Windows.Forms.Button ReadButton;
         private System.Windows.Forms.SaveFileDialog saveFileDialog;
         private System.Windows.Forms.Label messageLabel;
         private System.Windows.Forms.Timer RefreshTimer;
@@ -54,7 +54,7 @@ namespace ML2Mini
         {
             logHelper = new CoLogHelperClass();
             stopwatch = new System.Diagnostics.Stopwatch();
-            pageEntries = new Dictionary<int, EcuJob>();
+            pageEntries = new Dictionary<int, PageEntry>();
 
             InitializeComponent();
             // Items must exist before OpenDevice, because OpenDevice walks the list to set each
@@ -69,7 +69,7 @@ namespace ML2Mini
         // Fills the ECU type list; group entries precede the types they hold.
         private void PopulateEcuList()
         {
-            ComboBox.ObjectCollection items = FormatComboBox.Items;
+            ComboBox.ObjectCollection items = EcuTypeComboBox.Items;
             items.Clear();
 
             // A group entry has a null parent, and the entries that follow point to it. The order
@@ -133,9 +133,9 @@ namespace ML2Mini
         {
             // Every item, including group headers, starts disabled. Each early return below
             // therefore leaves the whole list unusable when no dongle or licence is found.
-            for (int i = 0; i < FormatComboBox.Items.Count; i++)
+            for (int i = 0; i < EcuTypeComboBox.Items.Count; i++)
             {
-                ComboBoxItem oItem = (ComboBoxItem)FormatComboBox.Items[i];
+                ComboBoxItem oItem = (ComboBoxItem)EcuTypeComboBox.Items[i];
                 oItem.Available = false;
             }
 
@@ -171,9 +171,9 @@ namespace ML2Mini
 
             // Only this second pass can enable anything, so it runs only after the licence utility
             // opened successfully.
-            for (int i = 0; i < FormatComboBox.Items.Count; i++)
+            for (int i = 0; i < EcuTypeComboBox.Items.Count; i++)
             {
-                ComboBoxItem oItem = (ComboBoxItem)FormatComboBox.Items[i];
+                ComboBoxItem oItem = (ComboBoxItem)EcuTypeComboBox.Items[i];
                 // Group headers are enabled without a licence query. Their feature value of 65535
                 // is never passed to IsFeatureEnabled.
                 if (oItem.GroupItem)
@@ -194,7 +194,7 @@ namespace ML2Mini
             senselock.Close();
         }
 
-        private void ReadButtonClick(object sender, EventArgs e)
+        private void ConnectButtonClick(object sender, EventArgs e)
         {
             try
             {
@@ -202,7 +202,7 @@ namespace ML2Mini
 
                 // SelectedItem is null when nothing is chosen, so the user is asked to pick a type
                 // before any connection attempt.
-                ComboBoxItem selected = (ComboBoxItem)FormatComboBox.SelectedItem;
+                ComboBoxItem selected = (ComboBoxItem)EcuTypeComboBox.SelectedItem;
                 if (selected == null)
                 {
                     MessageBox.Show(StringTable.GetString(12300));

@@ -36,7 +36,7 @@ namespace ML2Mini.Tests
             Private.Call(form, "PrepareSequences");
             Private.Call(form, "ConfigureConnection");
             Assert.True(control.Connect());
-            Support.Pump(() => Private.Get<Button>(form, "BrowseButton").Text == "Отключиться");
+            Support.Pump(() => Private.Get<Button>(form, "ConnectButton").Text == "Отключиться");
             return form;
         }
 
@@ -53,7 +53,7 @@ namespace ML2Mini.Tests
             using (MainForm form = ConnectBehindTheLicence(ECUType.M74_orCAN))
             {
                 Assert.Equal("Работа с блоком управления", Private.Get<Label>(form, "statusLabel").Text);
-                Assert.False(Private.Get<ComboBox>(form, "FormatComboBox").Enabled);
+                Assert.False(Private.Get<ComboBox>(form, "EcuTypeComboBox").Enabled);
 
                 // The handler's two storages, then an empty one at which the run waits instead of
                 // ending with its message.
@@ -62,12 +62,12 @@ namespace ML2Mini.Tests
                 storages.Add(new CarExchangeStorageLib.CoExchangeStorageClass());
                 Queue(form, storages);
                 Support.Pump(() => Private.Get<int>(form, "currentIndex") == 2);
-                Assert.Equal("2/3", Private.Get<Label>(form, "infoLabel").Text);
+                Assert.Equal("2/3", Private.Get<Label>(form, "stepLabel").Text);
                 Assert.Same(storages[1], Private.Get<IConnectionControl>(form, "connectionControl").Exchange.exchangeStorage);
 
                 Assert.True((bool)Private.Call(form, "Disconnect"));
-                Assert.Equal("Подключиться", Private.Get<Button>(form, "BrowseButton").Text);
-                Assert.True(Private.Get<ComboBox>(form, "FormatComboBox").Enabled);
+                Assert.Equal("Подключиться", Private.Get<Button>(form, "ConnectButton").Text);
+                Assert.True(Private.Get<ComboBox>(form, "EcuTypeComboBox").Enabled);
                 Assert.Equal("Связь отсутствует", Private.Get<Label>(form, "statusLabel").Text);
                 Assert.False(Api(form).IsConnected);
                 Assert.False(Api(form).DeviceOpened());
@@ -103,7 +103,7 @@ namespace ML2Mini.Tests
                     Private.Call(form, "RunExchange");
                     Assert.Same(storages[0], control.Exchange.exchangeStorage);
                     Assert.True(Private.Get<bool>(form, "stepInFlight"));
-                    Assert.Equal("1/1", Private.Get<Label>(form, "infoLabel").Text);
+                    Assert.Equal("1/1", Private.Get<Label>(form, "stepLabel").Text);
 
                     // A step in flight holds back the next send.
                     Queue(form, new List<Storage>(storages));
@@ -149,7 +149,7 @@ namespace ML2Mini.Tests
             {
                 // A registry handler whose API was never configured rejects the unit, with no text.
                 Private.Set(form, "ecuHelper", new EcuProtocolHandler(ECUType.ME17_9_71));
-                Support.Pump(() => Private.Get<Button>(form, "BrowseButton").Text == "Подключиться");
+                Support.Pump(() => Private.Get<Button>(form, "ConnectButton").Text == "Подключиться");
                 Assert.False(Api(form).IsConnected);
                 Assert.Null(Private.Get<IConnectionControl>(form, "connectionControl"));
             }

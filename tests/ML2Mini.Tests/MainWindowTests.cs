@@ -25,7 +25,7 @@ namespace ML2Mini.Tests
 
         static ComboBox List(MainForm form)
         {
-            return Private.Get<ComboBox>(form, "FormatComboBox");
+            return Private.Get<ComboBox>(form, "EcuTypeComboBox");
         }
 
         static ComboBoxItem Item(MainForm form, ECUType type)
@@ -50,8 +50,8 @@ namespace ML2Mini.Tests
                     if (items[i].Parent != null)
                         Assert.Contains(items[i].Parent, items.Take(i));
                 Assert.Equal(ECUType.M75_Repair, (ECUType)((ComboBoxItem)List(form).SelectedItem).Value);
-                Assert.False(Private.Get<Button>(form, "BrowseButton").Enabled);
-                Assert.Equal("#13678", Private.Get<LinkLabel>(form, "SecondLinkLabel").Text);
+                Assert.False(Private.Get<Button>(form, "ConnectButton").Enabled);
+                Assert.Equal("#13678", Private.Get<LinkLabel>(form, "BrowserLinkLabel").Text);
                 // The connect path's check refuses the adapter's licence content as well.
                 Assert.False(new ServiceAPILib.CoSenselockUtilityClass().LicenseContentIsValid(new DiscoAPILib.CoDiscoAPIClass().GetLicenseContent()));
             }
@@ -95,7 +95,7 @@ namespace ML2Mini.Tests
         {
             using (MainForm form = Open())
             {
-                Button connect = Private.Get<Button>(form, "BrowseButton"), read = Private.Get<Button>(form, "CancelButton"), write = Private.Get<Button>(form, "StartButton");
+                Button connect = Private.Get<Button>(form, "ConnectButton"), read = Private.Get<Button>(form, "ReadButton"), write = Private.Get<Button>(form, "WriteButton");
                 Item(form, ECUType.ME17_9_71).Available = true;
                 Item(form, ECUType.M7_9_8).Available = true;
 
@@ -131,12 +131,12 @@ namespace ML2Mini.Tests
         {
             using (MainForm form = Open())
             {
-                Private.Get<CheckBox>(form, "OptionCheckBox").Checked = true;
+                Private.Get<CheckBox>(form, "TopMostCheckBox").Checked = true;
                 Assert.True(form.TopMost);
 
                 // A right click opens the Service window modeless, on its log tab.
-                LinkLabel service = Private.Get<LinkLabel>(form, "FirstLinkLabel");
-                Private.Call(form, "StatusLinkClicked", service, new LinkLabelLinkClickedEventArgs(service.Links[0], MouseButtons.Right));
+                LinkLabel service = Private.Get<LinkLabel>(form, "ServiceLinkLabel");
+                Private.Call(form, "ServiceLinkClicked", service, new LinkLabelLinkClickedEventArgs(service.Links[0], MouseButtons.Right));
                 Service window = Application.OpenForms.OfType<Service>().Single();
                 Application.DoEvents();
                 Assert.Equal("tabPage2", Private.Get<TabControl>(window, "tab").SelectedTab.Name);
