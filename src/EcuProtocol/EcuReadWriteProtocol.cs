@@ -84,13 +84,13 @@ namespace EcuProtocol
 				return true;
 			}
 			registry = new TableRegistry();
-			AddEntry(registry, StringResources.StringTable.GetString(64));
-			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
-			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), progressOffset, primaryLength, 0u);
-			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
-			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal, secondaryLength, 0u);
-			ExecuteCommand(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), null, true, false, StringResources.StringTable.GetString(4662));
-			ConfigureTransfer(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), reservedValue1, reservedValue2, reservedValue3);
+			AddTable(registry, StringResources.StringTable.GetString(64));
+			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), progressOffset, primaryLength, 0u);
+			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal, secondaryLength, 0u);
+			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), null, true, false, StringResources.StringTable.GetString(4662));
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), reservedValue1, reservedValue2, reservedValue3);
 			return true;
 		}
 
@@ -104,9 +104,9 @@ namespace EcuProtocol
 			{
 				return false;
 			}
-			ReportProgress(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
-			SetFlags(registry, true, true);
-			SendCommand(registry, StringResources.StringTable.GetString(4662), true, false);
+			SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
+			SetAllFlags(registry, true, true);
+			SetEntryFlags(registry, StringResources.StringTable.GetString(4662), true, false);
 			bool twoColumns = false;
 			uint[] selection = null;
 			string[] items = ((TableRegistry)registry).GetEntryNames(ref twoColumns, ref selection);
@@ -134,7 +134,7 @@ namespace EcuProtocol
 			}
 			// The dialog returns the selected items joined by '|'. They are split back apart and
 			// registered before the layout is resolved.
-			AddLines(registry, SplitString(text, new char[]
+			SetExcludedEntries(registry, SplitString(text, new char[]
 			{
 				'|'
 			}));
@@ -147,20 +147,20 @@ namespace EcuProtocol
 			List<EntryRegistry.EntryRecord> entries = null;
 			tableRegistry.ResolveEntries(prefix, fileName, out segmentList, out entries);
 			// An empty layout counts as success, and no storage is created. segmentList and
-			// entries are dereferenced without a null check, so ResolveLayout must assign both.
-			if (GetPartCount(segmentList.Segments) <= 0 && GetGroupCount(entries) <= 0)
+			// entries are dereferenced without a null check, so ResolveEntries must assign both.
+			if (GetSegmentCount(segmentList.Segments) <= 0 && GetEntryCount(entries) <= 0)
 			{
 				return true;
 			}
 			CarExchangeStorageLib.IExchangeStorage storage = new CarExchangeStorageLib.CoExchangeStorageClass();
 			storageList.Add(storage);
-			if (!StoreEntry(scriptWriter, storage, StringResources.StringTable.GetString(354)))
+			if (!WriteScriptedExchange(scriptWriter, storage, StringResources.StringTable.GetString(354)))
 			{
 				return false;
 			}
-			if (GetPartCount(segmentList.Segments) > 0)
+			if (GetSegmentCount(segmentList.Segments) > 0)
 			{
-				if (!StoreEntry(scriptWriter, storage, ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(450))))
+				if (!WriteScriptedExchange(scriptWriter, storage, ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(450))))
 				{
 					return false;
 				}
@@ -176,7 +176,7 @@ namespace EcuProtocol
 						// run past segment.Start + segment.Length. For example, Length 10000 with
 						// chunkSize 4096 gives chunks of 4096, 4096 and 1808.
 						uint length = (segment.Length - num >= chunkSize) ? chunkSize : (segment.Length - num);
-						if (!StoreEntry(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(476), prefix, StringResources.StringTable.GetString(508)), address, length)))
+						if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(476), prefix, StringResources.StringTable.GetString(508)), address, length)))
 						{
 							return false;
 						}
@@ -184,7 +184,7 @@ namespace EcuProtocol
 					}
 				}
 			}
-			if (GetGroupCount(entries) > 0)
+			if (GetEntryCount(entries) > 0)
 			{
 				foreach (EntryRegistry.EntryRecord entry in entries)
 				{
@@ -206,15 +206,15 @@ namespace EcuProtocol
 					// The final string is the accumulated item text, then the formatted prefix
 					// command, then the entry path with the substitution applied, then a closing
 					// suffix.
-					if (!StoreEntry(scriptWriter, storage, ConcatFour(text, FormatWithArgs(ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(1182)), new object[0]), ReplaceText(entry.ResolvedPath, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), StringResources.StringTable.GetString(1526))))
+					if (!WriteScriptedExchange(scriptWriter, storage, ConcatFour(text, FormatWithArgs(ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(1182)), new object[0]), ReplaceText(entry.ResolvedPath, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), StringResources.StringTable.GetString(1526))))
 					{
 						return false;
 					}
 				}
 			}
-			// The closing entry is stored only when every earlier StoreEntry succeeded. Any
+			// The closing entry is stored only when every earlier WriteScriptedExchange succeeded. Any
 			// failure returns false at once.
-			return StoreEntry(scriptWriter, storage, StringResources.StringTable.GetString(1580));
+			return WriteScriptedExchange(scriptWriter, storage, StringResources.StringTable.GetString(1580));
 		}
 
 		/// <summary>
@@ -232,19 +232,19 @@ namespace EcuProtocol
 			// is returned before any dialog appears. FileInfo.Length throws if the file does not
 			// exist.
 			long fileLength = GetFileLength(new FileInfo((string)xmlFileName));
-			SetFlags(registry, false, false);
+			SetAllFlags(registry, false, false);
 			if (fileLength == primaryLength)
 			{
-				SendCommand(registry, StringResources.StringTable.GetString(64), true, true);
-				SendCommand(registry, StringResources.StringTable.GetString(116), true, false);
+				SetEntryFlags(registry, StringResources.StringTable.GetString(64), true, true);
+				SetEntryFlags(registry, StringResources.StringTable.GetString(116), true, false);
 				// progressTotal - progressOffset is unsigned, so if progressOffset is larger than
 				// progressTotal it wraps around to a very large value.
-				ReportProgress(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal - progressOffset);
+				SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal - progressOffset);
 			}
 			else if (fileLength == secondaryLength)
 			{
-				SendCommand(registry, StringResources.StringTable.GetString(116), true, true);
-				ReportProgress(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
+				SetEntryFlags(registry, StringResources.StringTable.GetString(116), true, true);
+				SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
 			}
 			else
 			{
@@ -274,7 +274,7 @@ namespace EcuProtocol
 			{
 				return true;
 			}
-			AddLines(registry, SplitString(text, new char[]
+			SetExcludedEntries(registry, SplitString(text, new char[]
 			{
 				'|'
 			}));
@@ -292,24 +292,24 @@ namespace EcuProtocol
 			tableRegistry.ResolveEntries(prefix, fileName, out segmentList, out entries);
 			// If there is nothing to transfer, the method returns true and adds no storage, so
 			// storageList is left unchanged.
-			if (GetPartCount(segmentList.Segments) <= 0 && GetGroupCount(entries) <= 0)
+			if (GetSegmentCount(segmentList.Segments) <= 0 && GetEntryCount(entries) <= 0)
 			{
 				return true;
 			}
 			// The storage is added to the list before anything is written to it. If a later
-			// StoreEntry fails, the partly filled storage stays in storageList and false is
+			// WriteScriptedExchange fails, the partly filled storage stays in storageList and false is
 			// returned.
 			CarExchangeStorageLib.IExchangeStorage storage = new CarExchangeStorageLib.CoExchangeStorageClass();
 			storageList.Add(storage);
-			if (!StoreEntry(scriptWriter, storage, StringResources.StringTable.GetString(354)))
+			if (!WriteScriptedExchange(scriptWriter, storage, StringResources.StringTable.GetString(354)))
 			{
 				return false;
 			}
 			// In the write path, entry groups are stored before segments. The read path stores
 			// them the other way round.
-			if (GetGroupCount(entries) > 0)
+			if (GetEntryCount(entries) > 0)
 			{
-				if (!StoreEntry(scriptWriter, storage, ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(450))))
+				if (!WriteScriptedExchange(scriptWriter, storage, ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(450))))
 				{
 					return false;
 				}
@@ -317,7 +317,7 @@ namespace EcuProtocol
 				{
 					foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
 					{
-						if (!StoreEntry(scriptWriter, storage, FormatWithArgs(ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(1960)), new object[]
+						if (!WriteScriptedExchange(scriptWriter, storage, FormatWithArgs(ConcatThree(StringResources.StringTable.GetString(414), prefix, StringResources.StringTable.GetString(1960)), new object[]
 						{
 							ReplaceText(entry.Key, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)),
 							item.Offset,
@@ -331,12 +331,12 @@ namespace EcuProtocol
 				}
 				// The closing entry for the group section is written only when at least one group
 				// exists.
-				if (!StoreEntry(scriptWriter, storage, StringResources.StringTable.GetString(17648)))
+				if (!WriteScriptedExchange(scriptWriter, storage, StringResources.StringTable.GetString(17648)))
 				{
 					return false;
 				}
 			}
-			if (GetPartCount(segmentList.Segments) > 0)
+			if (GetSegmentCount(segmentList.Segments) > 0)
 			{
 				foreach (SegmentList.Segment segment in segmentList.Segments)
 				{
@@ -352,7 +352,7 @@ namespace EcuProtocol
 							// Same clamping as the read path. With 32768 and a segment of 40000
 							// bytes, this gives chunks of 32768 and 7232.
 							uint length = (segment.Length - num >= primaryChunkSize) ? primaryChunkSize : (segment.Length - num);
-							if (!StoreEntry(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2300), prefix, StringResources.StringTable.GetString(508)), address, length)))
+							if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2300), prefix, StringResources.StringTable.GetString(508)), address, length)))
 							{
 								return false;
 							}
@@ -367,7 +367,7 @@ namespace EcuProtocol
 					{
 						uint address2 = segment.Start + num2;
 						uint length2 = (segment.Length - num2 >= secondaryChunkSize) ? secondaryChunkSize : (segment.Length - num2);
-						if (!StoreEntry(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2334), prefix, StringResources.StringTable.GetString(508)), address2, length2)))
+						if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2334), prefix, StringResources.StringTable.GetString(508)), address2, length2)))
 						{
 							return false;
 						}
@@ -375,7 +375,7 @@ namespace EcuProtocol
 					}
 				}
 			}
-			return StoreEntry(scriptWriter, storage, StringResources.StringTable.GetString(1580));
+			return WriteScriptedExchange(scriptWriter, storage, StringResources.StringTable.GetString(1580));
 		}
 
 		internal static void RaiseError(object instance, object arg)
@@ -446,32 +446,32 @@ namespace EcuProtocol
 			return (string)xlValue == (string)yrValue;
 		}
 
-		internal static void AddEntry(object instance, object arg)
+		internal static void AddTable(object instance, object arg)
 		{
 			((TableRegistry)instance).AddTable((string)arg);
 		}
 
-		internal static void ExecuteCommand(object instance, object arg1, object arg2, object arg3, bool arg4, bool arg5, object arg6)
+		internal static void AddEntry(object instance, object arg1, object arg2, object arg3, bool arg4, bool arg5, object arg6)
 		{
 			((TableRegistry)instance).AddEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, (string)arg6);
 		}
 
-		internal static void ConfigureTransfer(object instance, object arg1, object arg2, object arg3, uint arg4, uint arg5, uint arg6)
+		internal static void AddSubEntry(object instance, object arg1, object arg2, object arg3, uint arg4, uint arg5, uint arg6)
 		{
 			((TableRegistry)instance).AddSubEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, arg6);
 		}
 
-		internal static void ReportProgress(object instance, object arg1, object arg2, uint arg3)
+		internal static void SetItemOffset(object instance, object arg1, object arg2, uint arg3)
 		{
 			((TableRegistry)instance).SetItemOffset((string)arg1, (string)arg2, arg3);
 		}
 
-		internal static void SetFlags(object instance, bool arg1, bool arg2)
+		internal static void SetAllFlags(object instance, bool arg1, bool arg2)
 		{
 			((TableRegistry)instance).SetAllFlags(arg1, arg2);
 		}
 
-		internal static void SendCommand(object instance, object arg1, bool arg2, bool arg3)
+		internal static void SetEntryFlags(object instance, object arg1, bool arg2, bool arg3)
 		{
 			((TableRegistry)instance).SetEntryFlags((string)arg1, arg2, arg3);
 		}
@@ -494,22 +494,22 @@ namespace EcuProtocol
 			return ((string)instance).Split((char[])arg);
 		}
 
-		internal static void AddLines(object instance, object arg)
+		internal static void SetExcludedEntries(object instance, object arg)
 		{
 			((TableRegistry)instance).SetExcludedEntries((string[])arg);
 		}
 
-		internal static int GetPartCount(object instance)
+		internal static int GetSegmentCount(object instance)
 		{
 			return ((List<SegmentList.Segment>)instance).Count;
 		}
 
-		internal static int GetGroupCount(object instance)
+		internal static int GetEntryCount(object instance)
 		{
 			return ((List<EntryRegistry.EntryRecord>)instance).Count;
 		}
 
-		internal static bool StoreEntry(object instance, object arg1, object arg2)
+		internal static bool WriteScriptedExchange(object instance, object arg1, object arg2)
 		{
 			return ((ExchangeScriptWriter)instance).WriteScriptedExchange((CarExchangeStorageLib.IExchangeStorage)arg1, (string)arg2);
 		}

@@ -53,13 +53,14 @@ namespace EcuProtocol2
 			}
 			registry = new TableRegistry();
 
-			ConfigureDevice(registry, StringResources.StringTable.GetString(64));
-			ConfigureConnection(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
-			WriteBlock(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), primaryStart, primarySize, 0u);
-			ConfigureConnection(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
-			WriteBlock(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(194), secondaryStart, secondarySize, 0u);
-			// Unlike the two blocks before it, this block is added with flag value 32768.
-			WriteBlock(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(208), tertiaryStart, tertiarySize, 32768u);
+			AddTable(registry, StringResources.StringTable.GetString(64));
+			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), primaryStart, primarySize, 0u);
+			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(194), secondaryStart, secondarySize, 0u);
+			// Unlike the two items before it, this one sits at offset 32768 of its file, after the
+			// first calibration block.
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(208), tertiaryStart, tertiarySize, 32768u);
 			return true;
 		}
 
@@ -71,29 +72,29 @@ namespace EcuProtocol2
 				return false;
 			}
 			// Flags are set to true, true for reading. The write path sets them to false, false.
-			SetFlags(registry, true, true);
-			bool writemap = false;
-			uint[] pckstarts = null;
-			string[] ecu_sn = ((TableRegistry)registry).GetEntryNames(ref writemap, ref pckstarts);
-			// The delays given to the dialog are a single 100 by default, or 70 and 30 when the
-			// selection reports writemap.
-			uint[] delays = new uint[] { 100u };
-			if (writemap)
+			SetAllFlags(registry, true, true);
+			bool hasSources = false;
+			uint[] checkedRows = null;
+			string[] entryNames = ((TableRegistry)registry).GetEntryNames(ref hasSources, ref checkedRows);
+			// The column widths given to the dialog are a single 100 by default, or 70 and 30 when an
+			// entry has a source to show in the second column.
+			uint[] columnWidths = new uint[] { 100u };
+			if (hasSources)
 			{
-				delays = new uint[] { 70u, 30u };
+				columnWidths = new uint[] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string package = (string)ShowCheckListDialog(scriptUtilities, StringResources.StringTable.GetString(222), StringResources.StringTable.GetString(268), delays, ecu_sn,
-						pckstarts, true, StringResources.StringTable.GetString(348));
+			string selection = (string)ShowCheckListDialog(scriptUtilities, StringResources.StringTable.GetString(222), StringResources.StringTable.GetString(268), columnWidths, entryNames,
+						checkedRows, true, StringResources.StringTable.GetString(348));
 			// An empty or null result from the dialog counts as success, and nothing is added to
 			// storageBlocks.
-			if (IsNullOrEmptyText(package))
+			if (IsNullOrEmptyText(selection))
 			{
 				return true;
 			}
-			// The chosen items come back joined by '|'. Each piece is appended to the registry as
-			// its own line before the map is loaded.
-			AppendLines(registry, SplitText(package, new char[] { '|' }));
+			// The chosen entries come back joined by '|'. The registry marks them as ticked before
+			// the map is loaded.
+			SetExcludedEntries(registry, SplitText(selection, new char[] { '|' }));
 			// Read requests are capped at 4096 bytes each.
 			if (ReadMap(ref storageBlocks, (TableRegistry)registry, (string)mapPath, StringResources.StringTable.GetString(64), 4096u))
 			{
@@ -107,14 +108,14 @@ namespace EcuProtocol2
 		/// block of read requests. If both lists are empty, nothing is added and the result is
 		/// still success.
 		/// </summary>
-		private bool ReadMap(ref List<IExchangeStorage> storageBlocks, TableRegistry obj, string map_path, string prot, uint maxRequest)
+		private bool ReadMap(ref List<IExchangeStorage> storageBlocks, TableRegistry registry, string fileName, string table, uint maxRequest)
 		{
-			SegmentList devices;
-			List<EntryRegistry.EntryRecord> simh_ecus;
+			SegmentList segments;
+			List<EntryRegistry.EntryRecord> entries;
 			IExchangeStorage storageBlock;
 			uint pos, requestLength;
-			obj.ResolveEntries(prot, map_path, out devices, out simh_ecus);
-			if (GetBlockCount(devices.Segments) <= 0 && GetSectionCount(simh_ecus) <= 0)
+			registry.ResolveEntries(table, fileName, out segments, out entries);
+			if (GetSegmentCount(segments.Segments) <= 0 && GetEntryCount(entries) <= 0)
 			{
 				return true;
 			}
@@ -122,17 +123,17 @@ namespace EcuProtocol2
 			// The block joins the caller's list before any entry is written, so on a failed write
 			// the list keeps a partly filled block.
 			storageBlocks.Add(storageBlock);
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(354)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(354)))
 			{
 				return false;
 			}
-			if (GetBlockCount(devices.Segments) > 0)
+			if (GetSegmentCount(segments.Segments) > 0)
 			{
-				if (!HasStorageEntry(scriptWriter, storageBlock, ConcatThree(StringResources.StringTable.GetString(414), prot, StringResources.StringTable.GetString(450))))
+				if (!WriteScriptedExchange(scriptWriter, storageBlock, ConcatThree(StringResources.StringTable.GetString(414), table, StringResources.StringTable.GetString(450))))
 				{
 					return false;
 				}
-				foreach (SegmentList.Segment segment in devices.Segments)
+				foreach (SegmentList.Segment segment in segments.Segments)
 				{
 					uint sentsofar = 0;
 					// Each request is at most maxRequest bytes, and the last one takes the
@@ -150,7 +151,7 @@ namespace EcuProtocol2
 						{
 							requestLength = segment.Length - sentsofar;
 						}
-						if (!HasStorageEntry(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(476), prot, StringResources.StringTable.GetString(508)), pos, requestLength)))
+						if (!WriteScriptedExchange(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(476), table, StringResources.StringTable.GetString(508)), pos, requestLength)))
 						{
 							return false;
 						}
@@ -160,25 +161,25 @@ namespace EcuProtocol2
 			}
 			// Each unit gets one entry. It holds an indexed record per item (0, 1, 2... in
 			// Items.Values order), followed by the unit's resolved path after a text replacement.
-			if (GetSectionCount(simh_ecus) > 0)
+			if (GetEntryCount(entries) > 0)
 			{
-				foreach (EntryRegistry.EntryRecord ecu in simh_ecus)
+				foreach (EntryRegistry.EntryRecord entry in entries)
 				{
 					string items = StringResources.StringTable.GetString(598);
 					int index = 0;
-					foreach (EntryRegistry.ItemRecord block in ecu.Items.Values)
+					foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
 					{
-						items = (string)ConcatTwo(items, FormatArray(StringResources.StringTable.GetString(976), new object[] { index, block.Start, block.Length, block.Offset }));
+						items = (string)ConcatTwo(items, FormatArray(StringResources.StringTable.GetString(976), new object[] { index, item.Start, item.Length, item.Offset }));
 						index++;
 					}
-					if (!HasStorageEntry(scriptWriter, storageBlock, ConcatFour(items, FormatArray(ConcatThree(StringResources.StringTable.GetString(414), prot, StringResources.StringTable.GetString(1182)), new object[0]), ReplaceText(ecu.ResolvedPath, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), StringResources.StringTable.GetString(1526))))
+					if (!WriteScriptedExchange(scriptWriter, storageBlock, ConcatFour(items, FormatArray(ConcatThree(StringResources.StringTable.GetString(414), table, StringResources.StringTable.GetString(1182)), new object[0]), ReplaceText(entry.ResolvedPath, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), StringResources.StringTable.GetString(1526))))
 					{
 						return false;
 					}
 				}
 			}
 			// The closing entry decides the final result, even when every earlier entry succeeded.
-			if (HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(1580)))
+			if (WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(1580)))
 			{
 				return true;
 			}
@@ -193,45 +194,45 @@ namespace EcuProtocol2
 			}
 			// FileInfo.Length throws if the file does not exist.
 			long fileLength = GetFileLength(new FileInfo((string)mapPath));
-			SetFlags(registry, false, false);
+			SetAllFlags(registry, false, false);
 			// The image size picks the unit group. It must equal primarySize exactly, or the sum
 			// secondarySize + tertiarySize. Any other size shows both expected sizes and returns
 			// false before the dialog appears.
 			if (fileLength == primarySize)
 			{
-				SetDeviceOption(registry, StringResources.StringTable.GetString(64), true, true);
+				SetEntryFlags(registry, StringResources.StringTable.GetString(64), true, true);
 			}
 			else if (fileLength == secondarySize + tertiarySize)
 			{
-				SetDeviceOption(registry, StringResources.StringTable.GetString(116), true, true);
+				SetEntryFlags(registry, StringResources.StringTable.GetString(116), true, true);
 			}
 			else
 			{
 				ShowMessage(FormatTwo(StringResources.StringTable.GetString(1664), primarySize, secondarySize + tertiarySize));
 				return false;
 			}
-			bool writemap = false;
-			uint[] pckstarts = null;
-			string[] ecu_sn = ((TableRegistry)registry).GetEntryNames(ref writemap, ref pckstarts);
-			// The delays given to the dialog are a single 100 by default, or 70 and 30 when the
-			// selection reports writemap.
-			uint[] delays = new uint[] { 100u };
-			if (writemap)
+			bool hasSources = false;
+			uint[] checkedRows = null;
+			string[] entryNames = ((TableRegistry)registry).GetEntryNames(ref hasSources, ref checkedRows);
+			// The column widths given to the dialog are a single 100 by default, or 70 and 30 when an
+			// entry has a source to show in the second column.
+			uint[] columnWidths = new uint[] { 100u };
+			if (hasSources)
 			{
-				delays = new uint[] { 70u, 30u };
+				columnWidths = new uint[] { 70u, 30u };
 			}
 			CoScriptUtilities scriptUtilities = new CoScriptUtilitiesClass();
-			string package = (string)ShowCheckListDialog(scriptUtilities, StringResources.StringTable.GetString(1832), StringResources.StringTable.GetString(1878), delays, ecu_sn, pckstarts,
+			string selection = (string)ShowCheckListDialog(scriptUtilities, StringResources.StringTable.GetString(1832), StringResources.StringTable.GetString(1878), columnWidths, entryNames, checkedRows,
 							true, StringResources.StringTable.GetString(348));
 			// An empty or null result from the dialog counts as success, and nothing is added to
 			// storageBlocks.
-			if (IsNullOrEmptyText(package))
+			if (IsNullOrEmptyText(selection))
 			{
 				return true;
 			}
-			// The chosen items come back joined by '|'. Each piece is appended to the registry as
-			// its own line before the map is loaded.
-			AppendLines(registry, SplitText(package, new char[] { '|' }));
+			// The chosen entries come back joined by '|'. The registry marks them as ticked before
+			// the map is loaded.
+			SetExcludedEntries(registry, SplitText(selection, new char[] { '|' }));
 			// Erase requests use 32768-byte steps and program requests use 4096-byte steps.
 			if (WriteMap(ref storageBlocks, (TableRegistry)registry, (string)mapPath, StringResources.StringTable.GetString(64), 32768u, 4096u))
 			{
@@ -245,14 +246,14 @@ namespace EcuProtocol2
 		/// entry, then erase and program requests for each segment, and the closing entry last. Any
 		/// writer failure stops at once with false.
 		/// </summary>
-		private bool WriteMap(ref List<IExchangeStorage> storageBlocks, TableRegistry obj, string map_path, string prot, uint eraseBlockSize, uint maxRequest)
+		private bool WriteMap(ref List<IExchangeStorage> storageBlocks, TableRegistry registry, string fileName, string table, uint eraseBlockSize, uint maxRequest)
 		{
-			SegmentList devices;
-			List<EntryRegistry.EntryRecord> simh_ecus;
+			SegmentList segments;
+			List<EntryRegistry.EntryRecord> entries;
 			IExchangeStorage storageBlock;
 			uint pos, requestLength, sentsofar;
-			obj.ResolveEntries(prot, map_path, out devices, out simh_ecus);
-			if (GetBlockCount(devices.Segments) <= 0 && GetSectionCount(simh_ecus) <= 0)
+			registry.ResolveEntries(table, fileName, out segments, out entries);
+			if (GetSegmentCount(segments.Segments) <= 0 && GetEntryCount(entries) <= 0)
 			{
 				return true;
 			}
@@ -260,35 +261,35 @@ namespace EcuProtocol2
 			// The block joins the caller's list before any entry is written, so on a failed write
 			// the list keeps a partly filled block.
 			storageBlocks.Add(storageBlock);
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(354)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(354)))
 			{
 				return false;
 			}
-			if (GetSectionCount(simh_ecus) > 0)
+			if (GetEntryCount(entries) > 0)
 			{
-				if (!HasStorageEntry(scriptWriter, storageBlock, ConcatThree(StringResources.StringTable.GetString(414), prot, StringResources.StringTable.GetString(450))))
+				if (!WriteScriptedExchange(scriptWriter, storageBlock, ConcatThree(StringResources.StringTable.GetString(414), table, StringResources.StringTable.GetString(450))))
 				{
 					return false;
 				}
-				foreach (EntryRegistry.EntryRecord ecu in simh_ecus)
+				foreach (EntryRegistry.EntryRecord entry in entries)
 				{
-					foreach (EntryRegistry.ItemRecord block in ecu.Items.Values)
+					foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
 					{
-						if (!HasStorageEntry(scriptWriter, storageBlock, FormatArray(ConcatThree(StringResources.StringTable.GetString(414), prot, StringResources.StringTable.GetString(1960)), new object[] { ReplaceText(ecu.Key, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), block.Offset, block.Length,
-								block.Start })))
+						if (!WriteScriptedExchange(scriptWriter, storageBlock, FormatArray(ConcatThree(StringResources.StringTable.GetString(414), table, StringResources.StringTable.GetString(1960)), new object[] { ReplaceText(entry.Key, StringResources.StringTable.GetString(1512), StringResources.StringTable.GetString(1518)), item.Offset, item.Length,
+								item.Start })))
 						{
 							return false;
 						}
 					}
 				}
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2136)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2136)))
 			{
 				return false;
 			}
-			if (GetBlockCount(devices.Segments) > 0)
+			if (GetSegmentCount(segments.Segments) > 0)
 			{
-				foreach (SegmentList.Segment segment in devices.Segments)
+				foreach (SegmentList.Segment segment in segments.Segments)
 				{
 					// This exact region (start 0xA0000000, length 0x180000) gets the fixed
 					// sequence from AddSpecialSegmentEntries instead of the chunked erase loop. It
@@ -317,7 +318,7 @@ namespace EcuProtocol2
 							{
 								requestLength = segment.Length - erased;
 							}
-							if (!HasStorageEntry(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2300), prot, StringResources.StringTable.GetString(508)), pos, requestLength)))
+							if (!WriteScriptedExchange(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2300), table, StringResources.StringTable.GetString(508)), pos, requestLength)))
 							{
 								return false;
 							}
@@ -338,7 +339,7 @@ namespace EcuProtocol2
 						{
 							requestLength = segment.Length - sentsofar;
 						}
-						if (!HasStorageEntry(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2334), prot, StringResources.StringTable.GetString(508)), pos, requestLength)))
+						if (!WriteScriptedExchange(scriptWriter, storageBlock, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2334), table, StringResources.StringTable.GetString(508)), pos, requestLength)))
 						{
 							return false;
 						}
@@ -347,7 +348,7 @@ namespace EcuProtocol2
 				}
 			}
 			// The closing entry decides the final result, even when every earlier entry succeeded.
-			if (HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(1580)))
+			if (WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(1580)))
 			{
 				return true;
 			}
@@ -360,35 +361,35 @@ namespace EcuProtocol2
 		/// </summary>
 		private bool AddSpecialSegmentEntries(IExchangeStorage storageBlock)
 		{
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2368)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2368)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2506)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2506)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2644)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2644)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2782)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2782)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(2920)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(2920)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(3058)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(3058)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(3196)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(3196)))
 			{
 				return false;
 			}
-			if (!HasStorageEntry(scriptWriter, storageBlock, StringResources.StringTable.GetString(3334)))
+			if (!WriteScriptedExchange(scriptWriter, storageBlock, StringResources.StringTable.GetString(3334)))
 			{
 				return false;
 			}
@@ -405,29 +406,29 @@ namespace EcuProtocol2
 			return ML2Mini.Properties.Resources.ProtocolData();
 		}
 
-		internal static void ConfigureDevice(object device, object protocol)
+		internal static void AddTable(object registry, object table)
 		{
-			((TableRegistry)device).AddTable((string)protocol);
+			((TableRegistry)registry).AddTable((string)table);
 		}
 
-		internal static void ConfigureConnection(object device, object protocol, object group, object name, bool first, bool second, object value)
+		internal static void AddEntry(object registry, object table, object entry, object source, bool isHidden, bool isExcluded, object text)
 		{
-			((TableRegistry)device).AddEntry((string)protocol, (string)group, (string)name, first, second, (string)value);
+			((TableRegistry)registry).AddEntry((string)table, (string)entry, (string)source, isHidden, isExcluded, (string)text);
 		}
 
-		internal static void WriteBlock(object device, object protocol, object group, object name, uint start, uint length, uint flags)
+		internal static void AddSubEntry(object registry, object table, object entry, object item, uint start, uint length, uint offset)
 		{
-			((TableRegistry)device).AddSubEntry((string)protocol, (string)group, (string)name, start, length, flags);
+			((TableRegistry)registry).AddSubEntry((string)table, (string)entry, (string)item, start, length, offset);
 		}
 
-		internal static void SetFlags(object device, bool first, bool second)
+		internal static void SetAllFlags(object registry, bool isHidden, bool isExcluded)
 		{
-			((TableRegistry)device).SetAllFlags(first, second);
+			((TableRegistry)registry).SetAllFlags(isHidden, isExcluded);
 		}
 
-		internal static object ShowCheckListDialog(object utilities, object title, object caption, object delays, object items, object starts, bool multiSelect, object scriptCaption)
+		internal static object ShowCheckListDialog(object utilities, object title, object caption, object columnWidths, object rows, object checkedRows, bool multiSelect, object scriptCaption)
 		{
-			return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, delays, items, starts, multiSelect, (string)scriptCaption);
+			return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)caption, columnWidths, rows, checkedRows, multiSelect, (string)scriptCaption);
 		}
 
 		internal static bool IsNullOrEmptyText(object text)
@@ -440,17 +441,17 @@ namespace EcuProtocol2
 			return ((string)text).Split((char[])separators);
 		}
 
-		internal static void AppendLines(object device, object lines)
+		internal static void SetExcludedEntries(object registry, object names)
 		{
-			((TableRegistry)device).SetExcludedEntries((string[])lines);
+			((TableRegistry)registry).SetExcludedEntries((string[])names);
 		}
 
-		internal static int GetBlockCount(object segments)
+		internal static int GetSegmentCount(object segments)
 		{
 			return ((List<SegmentList.Segment>)segments).Count;
 		}
 
-		internal static int GetSectionCount(object entries)
+		internal static int GetEntryCount(object entries)
 		{
 			return ((List<EntryRegistry.EntryRecord>)entries).Count;
 		}
@@ -459,7 +460,7 @@ namespace EcuProtocol2
 		/// Returns the writer's success flag for adding one scripted exchange to the storage. The
 		/// casts throw if the arguments are not of the expected types.
 		/// </summary>
-		internal static bool HasStorageEntry(object writer, object storage, object script)
+		internal static bool WriteScriptedExchange(object writer, object storage, object script)
 		{
 			return ((ExchangeScriptWriter)writer).WriteScriptedExchange((IExchangeStorage)storage, (string)script);
 		}
@@ -499,9 +500,9 @@ namespace EcuProtocol2
 			return ((FileInfo)file).Length;
 		}
 
-		internal static void SetDeviceOption(object device, object option, bool first, bool second)
+		internal static void SetEntryFlags(object registry, object entry, bool isHidden, bool isExcluded)
 		{
-			((TableRegistry)device).SetEntryFlags((string)option, first, second);
+			((TableRegistry)registry).SetEntryFlags((string)entry, isHidden, isExcluded);
 		}
 
 		internal static DialogResult ShowMessage(object text)

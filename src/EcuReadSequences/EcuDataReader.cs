@@ -136,7 +136,7 @@ namespace EcuReadSequences
                 return true;
             }
             // The checklist result is a '|' separated list that is handed back to the registry
-            // before any lookup, so LookupTable only sees the chosen tables.
+            // before any lookup, so ResolveEntries only sees the chosen entries.
             registry.SetExcludedEntries(text.Split(new char[] { '|' }));
 
             // The first table is read in 4096-byte blocks and the second in 256-byte blocks. If

@@ -10,16 +10,16 @@ using StringTable = StringResources.StringTable;
 
 namespace ML2Mini
 {
-    using SGBD = BlockLib.SegmentList;
-    using SGBDService = ContextLib.ExchangeScriptWriter;
-    using Jobs = ExchangeModel.EntryRegistry;
+    using BlockLib;
+    using ContextLib;
+    using ExchangeModel;
 
     internal class ProtocolSequenceHelper : ECUHelper
     {
         #region internal
 
         private object host;
-        private object protocol;
+        private object registry;
         private object config;
         private uint originalSize;
         private uint eraseSize;
@@ -33,7 +33,7 @@ namespace ML2Mini
 
         public ProtocolSequenceHelper(ECUType ecuType) : base(ecuType)
         {
-            host = new SGBDService();
+            host = new ExchangeScriptWriter();
             // A full image holds the boot part (written only by repair types) from
             // originalOffset, the program from downloadOffset and the calibration from
             // eraseOffset; a program file holds the first two, a calibration file the last.
@@ -99,81 +99,81 @@ namespace ML2Mini
             errormessage = null;
             if (api == null)
                 return false;
-            if (protocol != null)
+            if (registry != null)
                 return true;
-            protocol = new TableRegistry();
+            registry = new TableRegistry();
 
-            AppendLogMessage(protocol, StringTable.GetString(64));
-            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(78), true, true, StringTable.GetString(92));
-            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(9594), originalOffset, repairSize, originalOffset);
-            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(104), downloadOffset, eraseOffset - downloadOffset, downloadOffset);
-            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(144), true, true, StringTable.GetString(170));
-            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(104), eraseOffset, downloadSize, 0);
-            ConfigureTransfer(protocol, StringTable.GetString(64), StringTable.GetString(4662), null, true, false, StringTable.GetString(4662));
-            StartBlockTransfer(protocol, StringTable.GetString(64), StringTable.GetString(4662), StringTable.GetString(9594), originalOffset, repairSize, 0);
+            AddTable(registry, StringTable.GetString(64));
+            AddEntry(registry, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(78), true, true, StringTable.GetString(92));
+            AddSubEntry(registry, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(9594), originalOffset, repairSize, originalOffset);
+            AddSubEntry(registry, StringTable.GetString(64), StringTable.GetString(64), StringTable.GetString(104), downloadOffset, eraseOffset - downloadOffset, downloadOffset);
+            AddEntry(registry, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(144), true, true, StringTable.GetString(170));
+            AddSubEntry(registry, StringTable.GetString(64), StringTable.GetString(116), StringTable.GetString(104), eraseOffset, downloadSize, 0);
+            AddEntry(registry, StringTable.GetString(64), StringTable.GetString(4662), null, true, false, StringTable.GetString(4662));
+            AddSubEntry(registry, StringTable.GetString(64), StringTable.GetString(4662), StringTable.GetString(9594), originalOffset, repairSize, 0);
             return true;
         }
 
         #region read
 
         /// <summary>
-        /// Sends the setup commands and asks the user to confirm the check list. It then builds one
+        /// Sets the registry's flags and asks the user to confirm the check list. It then builds one
         /// storage with read blocks of at most 4096 bytes.
         /// </summary>
         public override bool GenerateReadSequence(ref List<IExchangeStorage> res, object fileName)
         {
             CoScriptUtilities scriptUtilities;
-            uint[] timeouts, waitTimes;
-            string[] waitMessages;
+            uint[] columnWidths, checkedRows;
+            string[] entryNames;
             string result;
-            bool sgbdPackage;
+            bool hasSources;
 
-            // A null list fails before any command is sent to the protocol.
+            // A null list fails before the registry is changed.
             if (res == null)
                 return false;
 
-            SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), true);
-            SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), true);
-            UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), 0);
-            SetTransferFlags(protocol, true, true);
-            SetStatusMessage(protocol, StringTable.GetString(4662), true, false);
+            SetItemEnabled(registry, StringTable.GetString(64), StringTable.GetString(9594), true);
+            SetItemEnabled(registry, StringTable.GetString(4662), StringTable.GetString(9594), true);
+            SetItemOffset(registry, StringTable.GetString(116), StringTable.GetString(104), 0);
+            SetAllFlags(registry, true, true);
+            SetEntryFlags(registry, StringTable.GetString(4662), true, false);
 
-            sgbdPackage = false;
-            waitTimes = null;
-            waitMessages = ((TableRegistry)protocol).GetEntryNames(ref sgbdPackage, ref waitTimes);
+            hasSources = false;
+            checkedRows = null;
+            entryNames = ((TableRegistry)registry).GetEntryNames(ref hasSources, ref checkedRows);
 
             // Both variants total 100. A package splits the same budget into two steps, 70 and 30.
-            timeouts = new uint[] { 100 };
-            if (sgbdPackage)
-                timeouts = new uint[] { 70, 30 };
+            columnWidths = new uint[] { 100 };
+            if (hasSources)
+                columnWidths = new uint[] { 70, 30 };
 
             scriptUtilities = new CoScriptUtilitiesClass();
-            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(222), StringTable.GetString(268), timeouts, waitMessages, waitTimes, true, StringTable.GetString(348));
-            // The dialog's result is split on '|', and each piece goes to the protocol as a
-            // separate line.
-            AddLines(protocol, SplitString(result, new char[] { '|' }));
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(222), StringTable.GetString(268), columnWidths, entryNames, checkedRows, true, StringTable.GetString(348));
+            // The dialog's result is split on '|', and the pieces are the entries the registry
+            // marks as ticked.
+            SetExcludedEntries(registry, SplitString(result, new char[] { '|' }));
 
-            return GenerateReadSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.GetString(64), 4096);
+            return GenerateReadSequencePerFile(ref res, (TableRegistry)registry, (string)fileName, StringTable.GetString(64), 4096);
         }
 
-        private bool GenerateReadSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxReadBlock)
+        private bool GenerateReadSequencePerFile(ref List<IExchangeStorage> res, TableRegistry registry, string fileName, string memoryName, uint maxReadBlock)
         {
-            SGBD result;
-            List<Jobs.EntryRecord> streamCache;
+            SegmentList segments;
+            List<EntryRegistry.EntryRecord> entries;
             IExchangeStorage storage;
             uint RAMBlock, blockSize, currentAddress;
             string s;
             int count;
 
-            result = null;
-            streamCache = null;
+            segments = null;
+            entries = null;
 
-            // Read streams
-            ml2sgbd.ResolveEntries(memoryName, fileName, out result, out streamCache);
+            // Resolve the ticked entries
+            registry.ResolveEntries(memoryName, fileName, out segments, out entries);
 
-            // When the memory yields neither segments nor stream groups, nothing is added to res
+            // When the memory yields neither segments nor entries, nothing is added to res
             // and the call still counts as success.
-            if (GetSegmentCount(result.Segments) <= 0 && GetGroupCount(streamCache) <= 0)
+            if (GetSegmentCount(segments.Segments) <= 0 && GetEntryCount(entries) <= 0)
                 return true;
 
             // Create blocks
@@ -181,15 +181,15 @@ namespace ML2Mini
             // The storage is added to res before any script line is written. A false return
             // therefore leaves a partly filled storage in the list.
             res.Add(storage);
-            if (!ValidateStorage(host, storage, StringTable.GetString(354)))
+            if (!WriteScriptedExchange(host, storage, StringTable.GetString(354)))
                 return false;
 
-            if (GetSegmentCount(result.Segments) > 0)
+            if (GetSegmentCount(segments.Segments) > 0)
             {
-                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
+                if (!WriteScriptedExchange(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
                     return false;
 
-                foreach (SGBD.Segment bank in result.Segments)
+                foreach (SegmentList.Segment bank in segments.Segments)
                 {
                     currentAddress = 0;
 
@@ -202,7 +202,7 @@ namespace ML2Mini
 
                         blockSize = (bank.Length - currentAddress) < maxReadBlock ? (bank.Length - currentAddress) : maxReadBlock;
 
-                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(476), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
+                        if (!WriteScriptedExchange(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(476), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
                             return false;
 
                         currentAddress += blockSize;
@@ -210,26 +210,26 @@ namespace ML2Mini
                 }
             }
 
-            if (GetGroupCount(streamCache) > 0)
+            if (GetEntryCount(entries) > 0)
             {
-                foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
+                foreach (EntryRegistry.EntryRecord entry in entries)
                 {
                     s = StringTable.GetString(598);
-                    // The item index restarts at 0 for every stream group. Each group's text
+                    // The item index restarts at 0 for every entry. Each entry's text
                     // starts again from the same prefix.
                     count = 0;
 
-                    foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
+                    foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
                     {
-                        s = (string)AppendText(s, FormatMessageArgs(StringTable.GetString(4806), new object[] { count, streams.Start, streams.Length, streams.Offset }));
+                        s = (string)AppendText(s, FormatMessageArgs(StringTable.GetString(4806), new object[] { count, item.Start, item.Length, item.Offset }));
                         count++;
                     }
-                    if (!ValidateStorage(host, storage, BuildMessageText(s, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1182)), new object[0]), ReplaceText(streamCacheEntry.ResolvedPath, StringTable.GetString(1512), StringTable.GetString(1518)), StringTable.GetString(1526))))
+                    if (!WriteScriptedExchange(host, storage, BuildMessageText(s, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1182)), new object[0]), ReplaceText(entry.ResolvedPath, StringTable.GetString(1512), StringTable.GetString(1518)), StringTable.GetString(1526))))
                         return false;
                 }
             }
 
-            if (!ValidateStorage(host, storage, StringTable.GetString(1580)))
+            if (!WriteScriptedExchange(host, storage, StringTable.GetString(1580)))
                 return false;
 
             return true;
@@ -247,15 +247,15 @@ namespace ML2Mini
             long fileSize;
             uint blockSize;
             CoScriptUtilities scriptUtilities;
-            uint[] timeouts, waitTimes;
-            string[] waitMessages;
-            bool sgbdPackage;
+            uint[] columnWidths, checkedRows;
+            string[] entryNames;
+            bool hasSources;
 
-            // A null list fails before any command or size check.
+            // A null list fails before any flag or size check.
             if (res == null)
                 return false;
 
-            // Repair types send the two commands with true, the others with false. An unknown type
+            // Repair types enable the two boot items, the others disable them. An unknown type
             // returns false before the file is touched.
             switch (ecuType)
             {
@@ -264,16 +264,16 @@ namespace ML2Mini
                 case ECUType.M75:
                 case ECUType.Mikas12:
                 case ECUType.M86_Protect:
-                    SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), false);
-                    SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), false);
+                    SetItemEnabled(registry, StringTable.GetString(64), StringTable.GetString(9594), false);
+                    SetItemEnabled(registry, StringTable.GetString(4662), StringTable.GetString(9594), false);
                     break;
 
                 case ECUType.M74_5_Repair:
                 case ECUType.M75_Repair:
                 case ECUType.Mikas12_Repair:
                 case ECUType.M86_Protect_Repair:
-                    SendCommand(protocol, StringTable.GetString(64), StringTable.GetString(9594), true);
-                    SendCommand(protocol, StringTable.GetString(4662), StringTable.GetString(9594), true);
+                    SetItemEnabled(registry, StringTable.GetString(64), StringTable.GetString(9594), true);
+                    SetItemEnabled(registry, StringTable.GetString(4662), StringTable.GetString(9594), true);
                     break;
 
                 default:
@@ -307,25 +307,25 @@ namespace ML2Mini
                     break;
             }
 
-            SetTransferFlags(protocol, false, false);
-            blockSize = GetBlockSize(protocol, StringTable.GetString(64));
+            SetAllFlags(registry, false, false);
+            blockSize = GetLength(registry, StringTable.GetString(64));
 
             // The branches are tried in this order. A file whose length equals both originalSize
             // and blockSize takes the first branch.
             if (fileSize == originalSize)
             {
-                SetStatusMessage(protocol, StringTable.GetString(64), true, true);
-                SetStatusMessage(protocol, StringTable.GetString(116), true, false);
-                UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), downloadedSize - eraseSize);
+                SetEntryFlags(registry, StringTable.GetString(64), true, true);
+                SetEntryFlags(registry, StringTable.GetString(116), true, false);
+                SetItemOffset(registry, StringTable.GetString(116), StringTable.GetString(104), downloadedSize - eraseSize);
             }
             else if (fileSize == blockSize)
             {
-                SetStatusMessage(protocol, StringTable.GetString(64), true, true);
+                SetEntryFlags(registry, StringTable.GetString(64), true, true);
             }
             else if (fileSize == downloadSize)
             {
-                SetStatusMessage(protocol, StringTable.GetString(116), true, true);
-                UpdateProgress(protocol, StringTable.GetString(116), StringTable.GetString(104), 0);
+                SetEntryFlags(registry, StringTable.GetString(116), true, true);
+                SetItemOffset(registry, StringTable.GetString(116), StringTable.GetString(104), 0);
             }
             else
             {
@@ -333,73 +333,73 @@ namespace ML2Mini
                 return false;
             }
 
-            sgbdPackage = false;
-            waitTimes = null;
-            waitMessages = ((TableRegistry)protocol).GetEntryNames(ref sgbdPackage, ref waitTimes);
+            hasSources = false;
+            checkedRows = null;
+            entryNames = ((TableRegistry)registry).GetEntryNames(ref hasSources, ref checkedRows);
 
             // Same timeout split as on read: one step of 100, or 70 and 30 when a package was
             // reported.
-            timeouts = new uint[] { 100 };
-            if (sgbdPackage)
-                timeouts = new uint[] { 70, 30 };
+            columnWidths = new uint[] { 100 };
+            if (hasSources)
+                columnWidths = new uint[] { 70, 30 };
 
             scriptUtilities = new CoScriptUtilitiesClass();
-            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(1832), StringTable.GetString(1878), timeouts, waitMessages, waitTimes, true, StringTable.GetString(348));
+            result = (string)ShowCheckListDialog(scriptUtilities, StringTable.GetString(1832), StringTable.GetString(1878), columnWidths, entryNames, checkedRows, true, StringTable.GetString(348));
             // Same as on read: the dialog text is split on '|' and passed on line by line.
-            AddLines(protocol, SplitString(result, new char[] { '|' }));
+            SetExcludedEntries(registry, SplitString(result, new char[] { '|' }));
 
-            return GenerateWriteSequencePerFile(ref res, (TableRegistry)protocol, (string)fileName, StringTable.GetString(64), 32768, 4096);
+            return GenerateWriteSequencePerFile(ref res, (TableRegistry)registry, (string)fileName, StringTable.GetString(64), 32768, 4096);
         }
 
-        private bool GenerateWriteSequencePerFile(ref List<IExchangeStorage> res, TableRegistry ml2sgbd, string fileName, string memoryName, uint maxWriteBlock, uint maxRAMWriteBlock)
+        private bool GenerateWriteSequencePerFile(ref List<IExchangeStorage> res, TableRegistry registry, string fileName, string memoryName, uint maxWriteBlock, uint maxRAMWriteBlock)
         {
-            SGBD result;
-            List<Jobs.EntryRecord> streamCache;
+            SegmentList segments;
+            List<EntryRegistry.EntryRecord> entries;
             IExchangeStorage storage;
             uint RAMBlock, flashBlock, blockSize, currentAddress;
 
-            result = null;
-            streamCache = null;
+            segments = null;
+            entries = null;
 
-            // Read streams
-            ml2sgbd.ResolveEntries(memoryName, fileName, out result, out streamCache);
+            // Resolve the ticked entries
+            registry.ResolveEntries(memoryName, fileName, out segments, out entries);
 
             // As on read, an empty memory description adds no storage and returns true.
-            if (GetSegmentCount(result.Segments) <= 0 && GetGroupCount(streamCache) <= 0)
+            if (GetSegmentCount(segments.Segments) <= 0 && GetEntryCount(entries) <= 0)
                 return true;
 
             // Create blocks
             storage = new CoExchangeStorageClass();
             // The storage is added before validation, so on failure res keeps the partial storage.
             res.Add(storage);
-            if (!ValidateStorage(host, storage, StringTable.GetString(354)))
+            if (!WriteScriptedExchange(host, storage, StringTable.GetString(354)))
                 return false;
 
-            // On write, stream groups are emitted before the segment blocks. The read sequence
+            // On write, entries are emitted before the segment blocks. The read sequence
             // does it the other way round, segments first.
-            if (GetGroupCount(streamCache) > 0)
+            if (GetEntryCount(entries) > 0)
             {
-                if (!ValidateStorage(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
+                if (!WriteScriptedExchange(host, storage, JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(450))))
                     return false;
 
-                foreach (Jobs.EntryRecord streamCacheEntry in streamCache)
+                foreach (EntryRegistry.EntryRecord entry in entries)
                 {
-                    foreach (Jobs.ItemRecord streams in streamCacheEntry.Items.Values)
+                    foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
                     {
-                        if (!ValidateStorage(host, storage, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1960)), new object[] { ReplaceText(streamCacheEntry.Key, StringTable.GetString(1512), StringTable.GetString(1518)), streams.Offset, streams.Length, streams.Start })))
+                        if (!WriteScriptedExchange(host, storage, FormatMessageArgs(JoinPathParts(StringTable.GetString(414), memoryName, StringTable.GetString(1960)), new object[] { ReplaceText(entry.Key, StringTable.GetString(1512), StringTable.GetString(1518)), item.Offset, item.Length, item.Start })))
                             return false;
                     }
                 }
             }
 
-            if (GetSegmentCount(result.Segments) > 0)
+            if (GetSegmentCount(segments.Segments) > 0)
             {
                 // This fixed address and length entry goes out once, ahead of all per-bank blocks.
                 // It appears only when there is at least one segment.
-                if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), 12586752, 128)))
+                if (!WriteScriptedExchange(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), 12586752, 128)))
                     return false;
 
-                foreach (SGBD.Segment bank in result.Segments)
+                foreach (SegmentList.Segment bank in segments.Segments)
                 {
                     // A maxWriteBlock of zero skips only the flash pass. The RAM pass below always
                     // runs for every bank.
@@ -416,7 +416,7 @@ namespace ML2Mini
                             // bank.Start plus the running offset.
                             blockSize = (bank.Length - currentAddress) < maxWriteBlock ? (bank.Length - currentAddress) : maxWriteBlock;
 
-                            if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), flashBlock, blockSize)))
+                            if (!WriteScriptedExchange(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2300), memoryName, StringTable.GetString(508)), flashBlock, blockSize)))
                                 return false;
 
                             currentAddress += blockSize;
@@ -434,7 +434,7 @@ namespace ML2Mini
                         // yields 17 full blocks and one of 368 bytes.
                         blockSize = (bank.Length - currentAddress) < maxRAMWriteBlock ? (bank.Length - currentAddress) : maxRAMWriteBlock;
 
-                        if (!ValidateStorage(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2334), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
+                        if (!WriteScriptedExchange(host, storage, FormatMessage(JoinPathParts(StringTable.GetString(2334), memoryName, StringTable.GetString(508)), RAMBlock, blockSize)))
                             return false;
 
                         currentAddress += blockSize;
@@ -442,7 +442,7 @@ namespace ML2Mini
                 }
             }
 
-            if (!ValidateStorage(host, storage, StringTable.GetString(1580)))
+            if (!WriteScriptedExchange(host, storage, StringTable.GetString(1580)))
                 return false;
 
             return true;
@@ -537,44 +537,44 @@ namespace ML2Mini
             return (string)first == (string)second;
         }
 
-        internal static void AppendLogMessage(object registry, object message)
+        internal static void AddTable(object registry, object table)
         {
-            ((TableRegistry)registry).AddTable((string)message);
+            ((TableRegistry)registry).AddTable((string)table);
         }
 
-        internal static void ConfigureTransfer(object registry, object first, object second, object third, bool fourth, bool fifth, object sixth)
+        internal static void AddEntry(object registry, object table, object entry, object source, bool isHidden, bool isExcluded, object text)
         {
-            ((TableRegistry)registry).AddEntry((string)first, (string)second, (string)third, fourth, fifth, (string)sixth);
+            ((TableRegistry)registry).AddEntry((string)table, (string)entry, (string)source, isHidden, isExcluded, (string)text);
         }
 
-        internal static void StartBlockTransfer(object registry, object first, object second, object third, uint fourth, uint fifth, uint sixth)
+        internal static void AddSubEntry(object registry, object table, object entry, object item, uint start, uint length, uint offset)
         {
-            ((TableRegistry)registry).AddSubEntry((string)first, (string)second, (string)third, fourth, fifth, sixth);
+            ((TableRegistry)registry).AddSubEntry((string)table, (string)entry, (string)item, start, length, offset);
         }
 
-        internal static void SendCommand(object registry, object name, object value, bool flag)
+        internal static void SetItemEnabled(object registry, object entry, object item, bool isEnabled)
         {
-            ((TableRegistry)registry).SetItemEnabled((string)name, (string)value, flag);
+            ((TableRegistry)registry).SetItemEnabled((string)entry, (string)item, isEnabled);
         }
 
-        internal static void UpdateProgress(object registry, object name, object value, uint amount)
+        internal static void SetItemOffset(object registry, object entry, object item, uint offset)
         {
-            ((TableRegistry)registry).SetItemOffset((string)name, (string)value, amount);
+            ((TableRegistry)registry).SetItemOffset((string)entry, (string)item, offset);
         }
 
-        internal static void SetTransferFlags(object registry, bool first, bool second)
+        internal static void SetAllFlags(object registry, bool isHidden, bool isExcluded)
         {
-            ((TableRegistry)registry).SetAllFlags(first, second);
+            ((TableRegistry)registry).SetAllFlags(isHidden, isExcluded);
         }
 
-        internal static void SetStatusMessage(object registry, object message, bool first, bool second)
+        internal static void SetEntryFlags(object registry, object entry, bool isHidden, bool isExcluded)
         {
-            ((TableRegistry)registry).SetEntryFlags((string)message, first, second);
+            ((TableRegistry)registry).SetEntryFlags((string)entry, isHidden, isExcluded);
         }
 
-        internal static object ShowCheckListDialog(object utilities, object title, object text, object timeouts, object waitMessages, object waitTimes, bool flag, object extra)
+        internal static object ShowCheckListDialog(object utilities, object title, object text, object columnWidths, object entryNames, object checkedRows, bool flag, object extra)
         {
-            return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)text, timeouts, waitMessages, waitTimes, flag, (string)extra);
+            return ((IScriptUtilities)utilities).ShowCheckList((string)title, (string)text, columnWidths, entryNames, checkedRows, flag, (string)extra);
         }
 
         internal static object SplitString(object text, object separators)
@@ -582,9 +582,9 @@ namespace ML2Mini
             return ((string)text).Split((char[])separators);
         }
 
-        internal static void AddLines(object registry, object lines)
+        internal static void SetExcludedEntries(object registry, object names)
         {
-            ((TableRegistry)registry).SetExcludedEntries((string[])lines);
+            ((TableRegistry)registry).SetExcludedEntries((string[])names);
         }
 
         /// <summary>
@@ -593,25 +593,25 @@ namespace ML2Mini
         /// </summary>
         internal static int GetSegmentCount(object segments)
         {
-            return ((List<SGBD.Segment>)segments).Count;
+            return ((List<SegmentList.Segment>)segments).Count;
         }
 
         /// <summary>
         /// A null list throws NullReferenceException here. This means the per-file generators
-        /// require ResolveEntries to set streamCache.
+        /// require ResolveEntries to set entries.
         /// </summary>
-        internal static int GetGroupCount(object entries)
+        internal static int GetEntryCount(object entries)
         {
-            return ((List<Jobs.EntryRecord>)entries).Count;
+            return ((List<EntryRegistry.EntryRecord>)entries).Count;
         }
 
         /// <summary>
         /// The returned bool is what every generator step checks. The first false stops the
         /// sequence.
         /// </summary>
-        internal static bool ValidateStorage(object writer, object storage, object script)
+        internal static bool WriteScriptedExchange(object writer, object storage, object script)
         {
-            return ((SGBDService)writer).WriteScriptedExchange((IExchangeStorage)storage, (string)script);
+            return ((ExchangeScriptWriter)writer).WriteScriptedExchange((IExchangeStorage)storage, (string)script);
         }
 
         internal static object FormatMessage(object format, object first, object second)
@@ -651,9 +651,9 @@ namespace ML2Mini
             return MessageBox.Show((string)text);
         }
 
-        internal static uint GetBlockSize(object registry, object name)
+        internal static uint GetLength(object registry, object entry)
         {
-            return ((TableRegistry)registry).GetLength((string)name);
+            return ((TableRegistry)registry).GetLength((string)entry);
         }
 
         internal static object FormatTemplate(object format, object first, object second, object third)
