@@ -22,32 +22,32 @@ namespace EcuProtocol
 
 		private object registry;
 
-		private uint primaryLength;
+		private uint imageLength;
 
-		private uint progressOffset;
+		private uint imageStart;
 
-		private uint reservedValue1;
+		private uint bootStart;
 
-		private uint reservedValue2;
+		private uint bootLength;
 
-		private uint reservedValue3;
+		private uint bootOffset;
 
-		private uint progressTotal;
+		private uint calibrationStart;
 
-		private uint secondaryLength;
+		private uint calibrationLength;
 
 		public EcuReadWriteProtocol(ECUType ecuType) : base(ecuType)
 		{
 			scriptWriter = new ExchangeScriptWriter();
-			// A full image from progressOffset, with the calibration from progressTotal; the
-			// reserved values are the start, length and file offset of the boot part.
-			progressOffset = 0x800000u;
-			primaryLength = 0x80000u;
-			progressTotal = 0x870000u;
-			secondaryLength = 0x10000u;
-			reservedValue1 = 0x800000u;
-			reservedValue2 = 0x8000u;
-			reservedValue3 = 0u;
+			// A full image from imageStart, with the calibration from calibrationStart, and the
+			// boot part.
+			imageStart = 0x800000u;
+			imageLength = 0x80000u;
+			calibrationStart = 0x870000u;
+			calibrationLength = 0x10000u;
+			bootStart = 0x800000u;
+			bootLength = 0x8000u;
+			bootOffset = 0u;
 		}
 
 		/// <summary>
@@ -86,11 +86,11 @@ namespace EcuProtocol
 			registry = new TableRegistry();
 			AddTable(registry, StringResources.StringTable.GetString(64));
 			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(78), true, true, StringResources.StringTable.GetString(92));
-			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), progressOffset, primaryLength, 0u);
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(104), imageStart, imageLength, 0u);
 			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(144), true, true, StringResources.StringTable.GetString(170));
-			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal, secondaryLength, 0u);
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), calibrationStart, calibrationLength, 0u);
 			AddEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), null, true, false, StringResources.StringTable.GetString(4662));
-			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), reservedValue1, reservedValue2, reservedValue3);
+			AddSubEntry(registry, StringResources.StringTable.GetString(64), StringResources.StringTable.GetString(4662), StringResources.StringTable.GetString(104), bootStart, bootLength, bootOffset);
 			return true;
 		}
 
@@ -228,28 +228,28 @@ namespace EcuProtocol
 				return false;
 			}
 			// The file length is the only thing that decides which branch runs. It must equal
-			// primaryLength or secondaryLength exactly, otherwise the message is shown and false
+			// imageLength or calibrationLength exactly, otherwise the message is shown and false
 			// is returned before any dialog appears. FileInfo.Length throws if the file does not
 			// exist.
 			long fileLength = GetFileLength(new FileInfo((string)xmlFileName));
 			SetAllFlags(registry, false, false);
-			if (fileLength == primaryLength)
+			if (fileLength == imageLength)
 			{
 				SetEntryFlags(registry, StringResources.StringTable.GetString(64), true, true);
 				SetEntryFlags(registry, StringResources.StringTable.GetString(116), true, false);
-				// progressTotal - progressOffset is unsigned, so if progressOffset is larger than
-				// progressTotal it wraps around to a very large value.
-				SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), progressTotal - progressOffset);
+				// calibrationStart - imageStart is unsigned, so if imageStart is larger than
+				// calibrationStart it wraps around to a very large value.
+				SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), calibrationStart - imageStart);
 			}
-			else if (fileLength == secondaryLength)
+			else if (fileLength == calibrationLength)
 			{
 				SetEntryFlags(registry, StringResources.StringTable.GetString(116), true, true);
 				SetItemOffset(registry, StringResources.StringTable.GetString(116), StringResources.StringTable.GetString(104), 0u);
 			}
 			else
 			{
-				// primaryLength is passed as both the first and the third format argument.
-				ShowMessage(FormatThree(StringResources.StringTable.GetString(17424), primaryLength, secondaryLength, primaryLength));
+				// imageLength is passed as both the first and the third format argument.
+				ShowMessage(FormatThree(StringResources.StringTable.GetString(17424), imageLength, calibrationLength, imageLength));
 				return false;
 			}
 			bool twoColumns = false;
