@@ -291,10 +291,10 @@ namespace EcuProtocol2
 			{
 				foreach (SegmentList.Segment segment in segments.Segments)
 				{
-					// This exact region (start 0xA0000000, length 0x180000) gets the fixed
-					// sequence from AddSpecialSegmentEntries instead of the chunked erase loop. It
-					// is still programmed by the loop below like any other segment.
-					if (segment.Start == 0xA0000000u && segment.Length == 0x180000u)
+					// The whole flash (primaryStart, primarySize) gets the fixed sequence from
+					// AddSpecialSegmentEntries instead of the chunked erase loop. It is still
+					// programmed by the loop below like any other segment.
+					if (segment.Start == primaryStart && segment.Length == primarySize)
 					{
 						if (!AddSpecialSegmentEntries(storageBlock))
 						{

@@ -56,7 +56,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	private bool WriteVaz(ref List<IExchangeStorage> exchanges, byte[] destination)
 	{
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		// All blocks go into exchanges[0]. That is the storage added just above only when the list
 		// arrives empty.
 		IExchangeStorage iExchangeStorage = exchanges[0];
@@ -81,7 +81,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	private bool WriteUazME3(ref List<IExchangeStorage> exchanges, byte[] destination)
 	{
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		IExchangeStorage iExchangeStorage = exchanges[0];
 		if (!WriteBlock(iExchangeStorage, destination, 2684354560u, 2684387327u, 2684387327u, destination, 0u, 240u, requestRequired: true, cycleRequired: false, 15000.0, 15000.0))
 		{
@@ -101,7 +101,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	private bool WriteUazMeE3(ref List<IExchangeStorage> exchanges, byte[] destination)
 	{
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		IExchangeStorage iExchangeStorage = exchanges[0];
 		// In this variant the write ends 4096 bytes before the erase end. 45056 bytes are
 		// downloaded out of the 49152 bytes erased.
@@ -129,23 +129,23 @@ internal partial class Me17WriteProtocol : ECUHelper
 	{
 		// This variant gives each block its own storage, at indices 0 to 3. It also passes a 3000
 		// cycle timeout instead of 15000.
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		// The index matches the storage added on the line before only if the list arrived empty.
 		if (!WriteBlock(exchanges[0], destination, 2684387328u, 2684436479u, 2684436479u, destination, 32768u, 240u, requestRequired: true, cycleRequired: false, 15000.0, 3000.0))
 		{
 			return false;
 		}
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		if (!WriteBlock(exchanges[1], destination, 2684354560u, 2684387327u, 2684387327u, destination, 0u, 240u, requestRequired: true, cycleRequired: false, 15000.0, 3000.0))
 		{
 			return false;
 		}
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		if (!WriteBlock(exchanges[2], destination, 2684616704u, 2685403135u, 2685403135u, destination, 262144u, 240u, requestRequired: true, cycleRequired: false, 15000.0, 3000.0))
 		{
 			return false;
 		}
-		exchanges.Add((IExchangeStorage)new CoExchangeStorageClass());
+		exchanges.Add(new CoExchangeStorageClass());
 		if (!WriteBlock(exchanges[3], destination, 2684485632u, 2684616703u, 2684616703u, destination, 131072u, 240u, requestRequired: true, cycleRequired: false, 15000.0, 3000.0))
 		{
 			return false;

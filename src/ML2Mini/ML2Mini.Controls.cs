@@ -162,7 +162,7 @@ namespace ML2Mini
 				return;
 			}
 			char keyChar = e.KeyChar;
-			// Enter connects if needed and Escape (27) disconnects; both then move focus to the
+			// Enter connects if needed and Escape disconnects; both then move focus to the
 			// connect button.
 			if (keyChar == '\r')
 			{
@@ -172,7 +172,7 @@ namespace ML2Mini
 				}
 				ConnectButton.Focus();
 			}
-			else if (keyChar == (char)27)
+			else if (keyChar == (char)Keys.Escape)
 			{
 				if (carApi.IsConnected)
 				{

@@ -251,8 +251,8 @@ namespace ML2Mini
       if((openFileDialog.ShowDialog() != DialogResult.OK))
         return;
       // The whole file is read into memory, and the cast to int limits it to files under 2 GB.
-      BinaryReader streamReader = new BinaryReader(((Stream)(File.OpenRead(openFileDialog.FileName))), Encoding.Default);
-      streamArray = ((byte[])(streamReader.ReadBytes(((int)(streamReader.BaseStream.Length)))));
+      BinaryReader streamReader = new BinaryReader(File.OpenRead(openFileDialog.FileName), Encoding.Default);
+      streamArray = streamReader.ReadBytes((int)streamReader.BaseStream.Length);
       streamReader.Close();
       List <CarExchangeStorageLib.IExchangeStorage> sequence = new List<CarExchangeStorageLib.IExchangeStorage>();
       try
