@@ -81,11 +81,11 @@ namespace EcuReadSequences
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override bool GenerateReadSequence(ref List<IExchangeStorage> e, object o)
+        public override bool GenerateReadSequence(ref List<IExchangeStorage> exchanges, object fileName)
         {
             // A null list cannot receive sequences, so the call fails before any registry state is
             // changed.
-            if (e == null)
+            if (exchanges == null)
             {
                 return false;
             }
@@ -104,7 +104,7 @@ namespace EcuReadSequences
 
             bool splitColumns = false;
             uint[] checkedItems = null;
-            string[] tableNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
+            string[] entryNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
             uint[] columnWidths;
             // Column widths add up to 100 in both layouts: 70 and 30 for two columns, or 100 for
             // one.
@@ -125,12 +125,12 @@ namespace EcuReadSequences
                 StringResources.StringTable.GetString(222),
                 StringResources.StringTable.GetString(268),
                 columnWidths,
-                tableNames,
+                entryNames,
                 checkedItems,
                 true,
                 StringResources.StringTable.GetString(348));
             // An empty or null selection means nothing was chosen. This counts as success with no
-            // sequences added, so e stays unchanged.
+            // sequences added, so exchanges stays unchanged.
             if (string.IsNullOrEmpty(text))
             {
                 return true;
@@ -141,11 +141,11 @@ namespace EcuReadSequences
 
             // The first table is read in 4096-byte blocks and the second in 256-byte blocks. If
             // the first fails, the second is never attempted.
-            if (!AddTableSequence(ref e, registry, (string)o, StringResources.StringTable.GetString(64), 4096u))
+            if (!AddTableSequence(ref exchanges, registry, (string)fileName, StringResources.StringTable.GetString(64), 4096u))
             {
                 return false;
             }
-            return AddTableSequence(ref e, registry, (string)o, StringResources.StringTable.GetString(4730), 256u);
+            return AddTableSequence(ref exchanges, registry, (string)fileName, StringResources.StringTable.GetString(4730), 256u);
         }
 
         /// <summary>
@@ -154,15 +154,15 @@ namespace EcuReadSequences
         /// shows the expected lengths and returns false.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override bool GenerateWriteSequence(ref List<IExchangeStorage> e, byte[] data, object o)
+        public override bool GenerateWriteSequence(ref List<IExchangeStorage> exchanges, byte[] data, object fileName)
         {
-            if (e == null)
+            if (exchanges == null)
             {
                 return false;
             }
             TableRegistry registry = (TableRegistry)tableRegistry;
             // FileInfo.Length throws FileNotFoundException if the file does not exist.
-            long fileLength = new FileInfo((string)o).Length;
+            long fileLength = new FileInfo((string)fileName).Length;
             uint imageLength = registry.GetLength(StringResources.StringTable.GetString(64));
             uint calibrationLength = registry.GetLength(StringResources.StringTable.GetString(116));
             registry.SetAllFlags(false, false);
@@ -182,14 +182,14 @@ namespace EcuReadSequences
 
             bool splitColumns = false;
             uint[] checkedItems = null;
-            string[] tableNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
+            string[] entryNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
             uint[] columnWidths = splitColumns ? new uint[] { 70u, 30u } : new uint[] { 100u };
             CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
             string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(
                 StringResources.StringTable.GetString(1832),
                 StringResources.StringTable.GetString(1878),
                 columnWidths,
-                tableNames,
+                entryNames,
                 checkedItems,
                 true,
                 StringResources.StringTable.GetString(348));
@@ -198,7 +198,7 @@ namespace EcuReadSequences
                 return true;
             }
             registry.SetExcludedEntries(text.Split(new char[] { '|' }));
-            return AddSplitTableSequence(ref e, registry, (string)o, StringResources.StringTable.GetString(64), 32768u, 4096u);
+            return AddSplitTableSequence(ref exchanges, registry, (string)fileName, StringResources.StringTable.GetString(64), 32768u, 4096u);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
