@@ -95,22 +95,19 @@ namespace EcuFlashing
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool GenerateWriteSequence(ref List<IExchangeStorage> storages, byte[] data, Object parameters)
         {
-            bool result;
             if (storages == null)
             {
                 return false;
             }
-            result = false;
             if (ecuType != ECUType.M7_9_8)
             {
                 return false;
             }
-            result = GenerateWriteSequenceHELPER1P20(ref storages, data);
-            return result;
+            return WriteImage(ref storages, data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool GenerateWriteSequenceHELPER1P20(ref List<IExchangeStorage> storages, byte[] data)
+        private bool WriteImage(ref List<IExchangeStorage> storages, byte[] data)
         {
             bool bootHasData;
             int index;
@@ -159,47 +156,47 @@ namespace EcuFlashing
             // comes last.
             if (fullWrite)
             {
-                if (!this.GenerateWriteSequenceHELPER3P20(storage, 98304u, 655359u, 10000d))
+                if (!this.EraseBlock(storage, 98304u, 655359u, 10000d))
                 {
                     return false;
                 }
-                if (!this.GenerateWriteSequenceHELPER2P20(storage, 98304u, 655359u, data, 98304u, 254u))
+                if (!this.TransferData(storage, 98304u, 655359u, data, 98304u, 254u))
                 {
                     return false;
                 }
-                if (!this.GenerateWriteSequenceHELPER3P20(storage, 786432u, 851967u, 10000d))
+                if (!this.EraseBlock(storage, 786432u, 851967u, 10000d))
                 {
                     return false;
                 }
-                if (!this.GenerateWriteSequenceHELPER2P20(storage, 786432u, 851967u, data, 786432u, 254u))
+                if (!this.TransferData(storage, 786432u, 851967u, data, 786432u, 254u))
                 {
                     return false;
                 }
             }
             // The region 655360..786431 is written in both modes and is the only region written
             // when the full write is not selected.
-            if (!this.GenerateWriteSequenceHELPER3P20(storage, 655360u, 786431u, 10000d))
+            if (!this.EraseBlock(storage, 655360u, 786431u, 10000d))
             {
                 return false;
             }
-            if (!this.GenerateWriteSequenceHELPER2P20(storage, 655360u, 786431u, data, 655360u, 254u))
+            if (!this.TransferData(storage, 655360u, 786431u, data, 655360u, 254u))
             {
                 return false;
             }
             if (fullWrite)
             {
-                if (!this.GenerateWriteSequenceHELPER3P20(storage, 0u, 32767u, 10000d))
+                if (!this.EraseBlock(storage, 0u, 32767u, 10000d))
                 {
                     return false;
                 }
-                if (!this.GenerateWriteSequenceHELPER2P20(storage, 0u, 32767u, data, 0u, 254u))
+                if (!this.TransferData(storage, 0u, 32767u, data, 0u, 254u))
                 {
                     return false;
                 }
             }
             // This runs only after every region succeeded. Any earlier failure returns false
             // without it.
-            if (!this.ScriptingpdateChecksum(storage))
+            if (!this.ResetEcu(storage))
             {
                 return false;
             }
@@ -207,14 +204,14 @@ namespace EcuFlashing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool GenerateWriteSequenceHELPER2P20(IExchangeStorage storage, uint startAddress, uint endAddress, Byte[] data, uint dataOffset, uint blockSize)
+        private bool TransferData(IExchangeStorage storage, uint startAddress, uint endAddress, Byte[] data, uint dataOffset, uint blockSize)
         {
             // The end address is inclusive, so 655360..786431 gives a length of 131072.
             UInt32 length = endAddress - startAddress + 1u;
             UInt16 blockId = 0;
-            // Only the four address pairs known to ScriptingChecksumHELPER are accepted. Any other
+            // Only the four address pairs known to GetBlockId are accepted. Any other
             // range fails before a command is queued.
-            if (!this.ScriptingChecksumHELPER(startAddress, endAddress, ref blockId))
+            if (!this.GetBlockId(startAddress, endAddress, ref blockId))
             {
                 return false;
             }
@@ -275,11 +272,11 @@ namespace EcuFlashing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool GenerateWriteSequenceHELPER3P20(IExchangeStorage storage, uint startAddress, uint endAddress, double waitTime)
+        private bool EraseBlock(IExchangeStorage storage, uint startAddress, uint endAddress, double waitTime)
         {
             UInt16 blockId = 0;
             IScriptableExchangeData scriptableExchangeData;
-            if (!this.ScriptingChecksumHELPER(startAddress, endAddress, ref blockId))
+            if (!this.GetBlockId(startAddress, endAddress, ref blockId))
             {
                 return false;
             }
@@ -306,7 +303,7 @@ namespace EcuFlashing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ScriptingpdateChecksum(IExchangeStorage storage)
+        private bool ResetEcu(IExchangeStorage storage)
         {
             if (SendProtocolCommand(channel, storage, 17, new byte[]
 			{
@@ -319,7 +316,7 @@ namespace EcuFlashing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool ScriptingChecksumHELPER(uint startAddress, uint endAddress, ref UInt16 blockId)
+        private bool GetBlockId(uint startAddress, uint endAddress, ref UInt16 blockId)
         {
 			if (0 == startAddress)
 			{

@@ -159,22 +159,22 @@ namespace ML2Mini.Tests
             foreach (var region in new[] { (0u, 32767u, 0), (98304u, 655359u, 1), (786432u, 851967u, 2), (655360u, 786431u, 256) })
             {
                 args = new object[] { region.Item1, region.Item2, (ushort)99 };
-                Assert.True((bool)Private.Call(writer, "ScriptingChecksumHELPER", args));
+                Assert.True((bool)Private.Call(writer, "GetBlockId", args));
                 Assert.Equal((ushort)region.Item3, args[2]);
             }
-            Assert.False((bool)Private.Call(writer, "ScriptingChecksumHELPER", new object[] { 0u, 32768u, (ushort)0 }));
+            Assert.False((bool)Private.Call(writer, "GetBlockId", new object[] { 0u, 32768u, (ushort)0 }));
 
             // The boot area, written last in a full write: block 0, 129 chunks of 254 and one of 2.
             IExchangeStorage storage = new CoExchangeStorageClass();
-            Assert.True((bool)Private.Call(writer, "GenerateWriteSequenceHELPER3P20", storage, 0u, 32767u, 10000d));
-            Assert.True((bool)Private.Call(writer, "GenerateWriteSequenceHELPER2P20", storage, 0u, 32767u, Image(851968), 0u, 254u));
+            Assert.True((bool)Private.Call(writer, "EraseBlock", storage, 0u, 32767u, 10000d));
+            Assert.True((bool)Private.Call(writer, "TransferData", storage, 0u, 32767u, Image(851968), 0u, 254u));
             Assert.Equal(1u + 1 + 130 + 1, storage.count);
             Assert.Equal(new byte[] { 0, 0 }, Data(storage, 0));
             Assert.Equal(new byte[] { 0x00, 0x00, 0x00, 0, 0x00, 0x80, 0x00 }, Data(storage, 1));
             Assert.Equal(2, Data(storage, 131).Length);
 
-            Assert.False((bool)Private.Call(writer, "GenerateWriteSequenceHELPER2P20", storage, 1u, 32767u, Image(851968), 0u, 254u));
-            Assert.False((bool)Private.Call(writer, "GenerateWriteSequenceHELPER2P20", storage, 0u, 32767u, Image(851968), 0u, 255u));
+            Assert.False((bool)Private.Call(writer, "TransferData", storage, 1u, 32767u, Image(851968), 0u, 254u));
+            Assert.False((bool)Private.Call(writer, "TransferData", storage, 0u, 32767u, Image(851968), 0u, 255u));
             Assert.Equal(133u, storage.count);
         }
     }
