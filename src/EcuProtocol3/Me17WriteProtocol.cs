@@ -282,12 +282,10 @@ internal partial class Me17WriteProtocol : ECUHelper
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	private bool ResetEcu(IExchangeStorage exchanges)
 	{
-		IExchangeStorage sa = exchanges;
-		int id = 17;
 		byte[] data = new byte[1] { 1 };
 		// The expected response is set only for the first request. The SID 130 request passes a
 		// null Expected, so no response is attached to it.
-		if (!AddRequest(sa, (byte)id, data, new byte[1] { 1 }, requestRequired: false))
+		if (!AddRequest(exchanges, 17, data, new byte[1] { 1 }, requestRequired: false))
 		{
 			return false;
 		}
@@ -340,7 +338,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 		}
 		// The response packet is derived from the request packet, so it takes its
 		// positive-response form from the request's SID.
-		CoKWP2000Packet coKWP2000Packet2 = (CoKWP2000Packet)CreateEmptyPositiveResponse2(coKWP2000Packet);
+		CoKWP2000Packet coKWP2000Packet2 = (CoKWP2000Packet)CreateEmptyPositiveResponse(coKWP2000Packet);
 		SetPacketData(coKWP2000Packet2, Expected);
 		SetResponse(coExchangeData, coKWP2000Packet2);
 		return coExchangeData;
@@ -432,7 +430,7 @@ internal partial class Me17WriteProtocol : ECUHelper
 	}
 
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-	internal static object CreateEmptyPositiveResponse2(object packet)
+	internal static object CreateEmptyPositiveResponse(object packet)
 	{
 		return ((IKWP2000Packet)packet).CreateEmptyPositiveResponse();
 	}

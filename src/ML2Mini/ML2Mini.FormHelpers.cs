@@ -95,7 +95,7 @@ namespace ML2Mini
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static void SaveAndOpenLogFile2(object service)
+		internal static void SaveAndOpenLogFile(object service)
 		{
 			((Service)service).SaveAndOpenLogFile();
 		}
@@ -336,7 +336,7 @@ namespace ML2Mini
 		/// Null when no element has the id.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static object GetElementById2(object document, object id)
+		internal static object GetElementById(object document, object id)
 		{
 			return ((HtmlDocument)document).GetElementById((string)id);
 		}

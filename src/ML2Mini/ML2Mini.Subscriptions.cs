@@ -34,7 +34,7 @@ namespace ML2Mini
             object document = GetBrowserDocument(PreviewBrowser);
             foreach (object parameter in GetResponseParameters())
             {
-                HtmlElement element = document == null ? null : (HtmlElement)GetElementById2(document, GetAbbreviation(parameter));
+                HtmlElement element = document == null ? null : (HtmlElement)GetElementById(document, GetAbbreviation(parameter));
                 if (element == null)
                     continue;
                 int tag = GetParameterCount(pageEntries);
