@@ -33,11 +33,6 @@ namespace CarAPIUtilities
             return true;
         }
 
-        public bool IsValidAndConnectedObject3(DeviceType deviceType, string name, string port)
-        {
-            return OpenDevice(deviceType, name, port);
-        }
-
         public bool DeviceOpened()
         {
             return opened;

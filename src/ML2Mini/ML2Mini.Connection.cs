@@ -67,7 +67,7 @@ namespace ML2Mini
             }
 
             // указать объект канала
-            if (!carApi.IsValidAndConnectedObject3(CarAPILib.DeviceType.DE_DISCO, "LAUNCH", "COM1"))
+            if (!carApi.OpenDevice(CarAPILib.DeviceType.DE_DISCO, "LAUNCH", "COM1"))
             {
                 MessageBox.Show("Не установлено соединение с каналом!");
                 return false;

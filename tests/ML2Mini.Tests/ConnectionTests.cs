@@ -28,7 +28,7 @@ namespace ML2Mini.Tests
             ECUHelper helper = (ECUHelper)Private.Call(form, "CreateEcuHandler", type);
             Private.Set(form, "ecuHelper", helper);
             CarAPIUtilities.CarAPIUtilities api = Api(form);
-            Assert.True(api.IsValidAndConnectedObject3(DeviceType.DE_DISCO, "LAUNCH", "COM1"));
+            Assert.True(api.OpenDevice(DeviceType.DE_DISCO, "LAUNCH", "COM1"));
             Assert.True(helper.configureAPI(api));
             IConnectionControl control = api.protocolManager.GetProtocol().GetConnectionControl();
             Private.Set(form, "connectionControl", control);
