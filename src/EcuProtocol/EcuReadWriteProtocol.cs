@@ -110,7 +110,7 @@ namespace EcuProtocol
 			bool twoColumns = false;
 			uint[] selection = null;
 			string[] items = ((TableRegistry)registry).GetEntryNames(ref twoColumns, ref selection);
-			uint[] array = new uint[]
+			uint[] columnWidths = new uint[]
 			{
 				100u
 			};
@@ -118,14 +118,14 @@ namespace EcuProtocol
 			// to the same 100 as the single-column width.
 			if (twoColumns)
 			{
-				array = new uint[]
+				columnWidths = new uint[]
 				{
 					70u,
 					30u
 				};
 			}
 			ScriptAPILib.CoScriptUtilities coScriptUtilities = new ScriptAPILib.CoScriptUtilitiesClass();
-			string text = (string)ShowCheckListDialog(coScriptUtilities, StringResources.StringTable.GetString(222), StringResources.StringTable.GetString(268), array, items, selection, true, StringResources.StringTable.GetString(348));
+			string text = (string)ShowCheckListDialog(coScriptUtilities, StringResources.StringTable.GetString(222), StringResources.StringTable.GetString(268), columnWidths, items, selection, true, StringResources.StringTable.GetString(348));
 			// An empty or cancelled checklist result returns true and builds nothing, so
 			// cancelling counts as success.
 			if (IsEmptyString(text))
@@ -166,21 +166,21 @@ namespace EcuProtocol
 				}
 				foreach (SegmentList.Segment segment in segmentList.Segments)
 				{
-					uint num = 0u;
+					uint sent = 0u;
 					// A segment of length zero emits no chunk. A chunkSize of zero would never
-					// advance num and would loop forever, so callers must pass a nonzero size.
-					while (num < segment.Length)
+					// advance sent and would loop forever, so callers must pass a nonzero size.
+					while (sent < segment.Length)
 					{
-						uint address = segment.Start + num;
+						uint address = segment.Start + sent;
 						// The last chunk of a segment is cut down to what remains, so chunks never
 						// run past segment.Start + segment.Length. For example, Length 10000 with
 						// chunkSize 4096 gives chunks of 4096, 4096 and 1808.
-						uint length = (segment.Length - num >= chunkSize) ? chunkSize : (segment.Length - num);
+						uint length = (segment.Length - sent >= chunkSize) ? chunkSize : (segment.Length - sent);
 						if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(476), prefix, StringResources.StringTable.GetString(508)), address, length)))
 						{
 							return false;
 						}
-						num += length;
+						sent += length;
 					}
 				}
 			}
@@ -189,19 +189,19 @@ namespace EcuProtocol
 				foreach (EntryRegistry.EntryRecord entry in entries)
 				{
 					string text = StringResources.StringTable.GetString(598);
-					// num2 is the running index of each item within one entry. It restarts at 0
+					// index is the running index of each item within one entry. It restarts at 0
 					// for every entry and fills placeholder {0} of the per-item format.
-					int num2 = 0;
+					int index = 0;
 					foreach (EntryRegistry.ItemRecord item in entry.Items.Values)
 					{
 						text = (string)ConcatStrings(text, FormatWithArgs(StringResources.StringTable.GetString(4806), new object[]
 						{
-							num2,
+							index,
 							item.Start,
 							item.Length,
 							item.Offset
 						}));
-						num2++;
+						index++;
 					}
 					// The final string is the accumulated item text, then the formatted prefix
 					// command, then the entry path with the substitution applied, then a closing
@@ -255,20 +255,20 @@ namespace EcuProtocol
 			bool twoColumns = false;
 			uint[] selection = null;
 			string[] items = ((TableRegistry)registry).GetEntryNames(ref twoColumns, ref selection);
-			uint[] array = new uint[]
+			uint[] columnWidths = new uint[]
 			{
 				100u
 			};
 			if (twoColumns)
 			{
-				array = new uint[]
+				columnWidths = new uint[]
 				{
 					70u,
 					30u
 				};
 			}
 			ScriptAPILib.CoScriptUtilities coScriptUtilities = new ScriptAPILib.CoScriptUtilitiesClass();
-			string text = (string)ShowCheckListDialog(coScriptUtilities, StringResources.StringTable.GetString(1832), StringResources.StringTable.GetString(1878), array, items, selection, true, StringResources.StringTable.GetString(348));
+			string text = (string)ShowCheckListDialog(coScriptUtilities, StringResources.StringTable.GetString(1832), StringResources.StringTable.GetString(1878), columnWidths, items, selection, true, StringResources.StringTable.GetString(348));
 			// As in the read path, an empty selection ends the method with success and no storage.
 			if (IsEmptyString(text))
 			{
@@ -345,33 +345,33 @@ namespace EcuProtocol
 					// secondaryChunkSize, or it never terminates.
 					if (primaryChunkSize > 0u)
 					{
-						uint num = 0u;
-						while (num < segment.Length)
+						uint erased = 0u;
+						while (erased < segment.Length)
 						{
-							uint address = segment.Start + num;
+							uint address = segment.Start + erased;
 							// Same clamping as the read path. With 32768 and a segment of 40000
 							// bytes, this gives chunks of 32768 and 7232.
-							uint length = (segment.Length - num >= primaryChunkSize) ? primaryChunkSize : (segment.Length - num);
+							uint length = (segment.Length - erased >= primaryChunkSize) ? primaryChunkSize : (segment.Length - erased);
 							if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2300), prefix, StringResources.StringTable.GetString(508)), address, length)))
 							{
 								return false;
 							}
-							num += length;
+							erased += length;
 						}
 					}
 					// Every segment gets two passes in order: the whole segment in primary-size
 					// chunks, then the whole segment again in secondary-size chunks with a
 					// different command string.
-					uint num2 = 0u;
-					while (num2 < segment.Length)
+					uint programmed = 0u;
+					while (programmed < segment.Length)
 					{
-						uint address2 = segment.Start + num2;
-						uint length2 = (segment.Length - num2 >= secondaryChunkSize) ? secondaryChunkSize : (segment.Length - num2);
+						uint address2 = segment.Start + programmed;
+						uint length2 = (segment.Length - programmed >= secondaryChunkSize) ? secondaryChunkSize : (segment.Length - programmed);
 						if (!WriteScriptedExchange(scriptWriter, storage, FormatTwo(ConcatThree(StringResources.StringTable.GetString(2334), prefix, StringResources.StringTable.GetString(508)), address2, length2)))
 						{
 							return false;
 						}
-						num2 += length2;
+						programmed += length2;
 					}
 				}
 			}
@@ -446,39 +446,39 @@ namespace EcuProtocol
 			return (string)xlValue == (string)yrValue;
 		}
 
-		internal static void AddTable(object instance, object arg)
+		internal static void AddTable(object registry, object table)
 		{
-			((TableRegistry)instance).AddTable((string)arg);
+			((TableRegistry)registry).AddTable((string)table);
 		}
 
-		internal static void AddEntry(object instance, object arg1, object arg2, object arg3, bool arg4, bool arg5, object arg6)
+		internal static void AddEntry(object registry, object table, object entry, object source, bool isHidden, bool isExcluded, object text)
 		{
-			((TableRegistry)instance).AddEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, (string)arg6);
+			((TableRegistry)registry).AddEntry((string)table, (string)entry, (string)source, isHidden, isExcluded, (string)text);
 		}
 
-		internal static void AddSubEntry(object instance, object arg1, object arg2, object arg3, uint arg4, uint arg5, uint arg6)
+		internal static void AddSubEntry(object registry, object table, object entry, object item, uint start, uint length, uint offset)
 		{
-			((TableRegistry)instance).AddSubEntry((string)arg1, (string)arg2, (string)arg3, arg4, arg5, arg6);
+			((TableRegistry)registry).AddSubEntry((string)table, (string)entry, (string)item, start, length, offset);
 		}
 
-		internal static void SetItemOffset(object instance, object arg1, object arg2, uint arg3)
+		internal static void SetItemOffset(object registry, object entry, object item, uint offset)
 		{
-			((TableRegistry)instance).SetItemOffset((string)arg1, (string)arg2, arg3);
+			((TableRegistry)registry).SetItemOffset((string)entry, (string)item, offset);
 		}
 
-		internal static void SetAllFlags(object instance, bool arg1, bool arg2)
+		internal static void SetAllFlags(object registry, bool isHidden, bool isExcluded)
 		{
-			((TableRegistry)instance).SetAllFlags(arg1, arg2);
+			((TableRegistry)registry).SetAllFlags(isHidden, isExcluded);
 		}
 
-		internal static void SetEntryFlags(object instance, object arg1, bool arg2, bool arg3)
+		internal static void SetEntryFlags(object registry, object entry, bool isHidden, bool isExcluded)
 		{
-			((TableRegistry)instance).SetEntryFlags((string)arg1, arg2, arg3);
+			((TableRegistry)registry).SetEntryFlags((string)entry, isHidden, isExcluded);
 		}
 
-		internal static object ShowCheckListDialog(object instance, object arg1, object arg2, object arg3, object arg4, object arg5, bool arg6, object arg7)
+		internal static object ShowCheckListDialog(object utilities, object title, object text, object columnWidths, object rows, object checkedRows, bool multiSelect, object caption)
 		{
-			return ((ScriptAPILib.IScriptUtilities)instance).ShowCheckList((string)arg1, (string)arg2, arg3, arg4, arg5, arg6, (string)arg7);
+			return ((ScriptAPILib.IScriptUtilities)utilities).ShowCheckList((string)title, (string)text, columnWidths, rows, checkedRows, multiSelect, (string)caption);
 		}
 
 		/// <summary>
@@ -494,9 +494,9 @@ namespace EcuProtocol
 			return ((string)instance).Split((char[])arg);
 		}
 
-		internal static void SetExcludedEntries(object instance, object arg)
+		internal static void SetExcludedEntries(object registry, object names)
 		{
-			((TableRegistry)instance).SetExcludedEntries((string[])arg);
+			((TableRegistry)registry).SetExcludedEntries((string[])names);
 		}
 
 		internal static int GetSegmentCount(object instance)
@@ -509,9 +509,9 @@ namespace EcuProtocol
 			return ((List<EntryRegistry.EntryRecord>)instance).Count;
 		}
 
-		internal static bool WriteScriptedExchange(object instance, object arg1, object arg2)
+		internal static bool WriteScriptedExchange(object writer, object storage, object script)
 		{
-			return ((ExchangeScriptWriter)instance).WriteScriptedExchange((CarExchangeStorageLib.IExchangeStorage)arg1, (string)arg2);
+			return ((ExchangeScriptWriter)writer).WriteScriptedExchange((CarExchangeStorageLib.IExchangeStorage)storage, (string)script);
 		}
 
 		internal static object ConcatThree(object arg1, object arg2, object arg3)
