@@ -102,7 +102,7 @@ namespace ML2Mini
             group.GroupItem = true;
             items.Add(group);
             // The group header and its first member use the same display string, and they are told
-            // apart only by the bIsGroup flag.
+            // apart only by the GroupItem flag.
             items.Add(new ComboBoxItem(StringTable.GetString(9254), ECUHelper.ECUType.M75, 6, false, StringTable.GetString(10946), group));
             items.Add(new ComboBoxItem(StringTable.GetString(10996), ECUHelper.ECUType.M75_Repair, 6, false, StringTable.GetString(11040), group));
 
