@@ -74,9 +74,11 @@ namespace ML2Mini.Tests
             return path;
         }
 
-        /// <summary>Answers the next file dialog (Mono's) as a user would: types the path and presses its button.</summary>
+        /// <summary>Answers the next file dialog (Mono's) as a user would: types the path and presses its button.
+        /// The dialog opens on the file's folder, not the one Mono remembers from an earlier run, which may be gone.</summary>
         public static void AnswerFileDialog(FileDialog dialog, string path)
         {
+            dialog.InitialDirectory = Path.GetDirectoryName(path);
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
