@@ -102,42 +102,10 @@ namespace EcuReadSequences
             registry.SetAllFlags(true, true);
             registry.SetEntryFlags(StringResources.StringTable.GetString(4662), true, false);
 
-            bool splitColumns = false;
-            uint[] checkedItems = null;
-            string[] entryNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
-            uint[] columnWidths;
-            // Column widths add up to 100 in both layouts: 70 and 30 for two columns, or 100 for
-            // one.
-            if (splitColumns)
-            {
-                columnWidths = new uint[2];
-                columnWidths[0] = 70u;
-                columnWidths[1] = 30u;
-            }
-            else
-            {
-                columnWidths = new uint[1];
-                columnWidths[0] = 100u;
-            }
-
-            CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
-            string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(
-                StringResources.StringTable.GetString(222),
-                StringResources.StringTable.GetString(268),
-                columnWidths,
-                entryNames,
-                checkedItems,
-                true,
-                StringResources.StringTable.GetString(348));
-            // An empty or null selection means nothing was chosen. This counts as success with no
-            // sequences added, so exchanges stays unchanged.
-            if (string.IsNullOrEmpty(text))
+            if (!ChooseEntries(registry, StringResources.StringTable.GetString(222), StringResources.StringTable.GetString(268)))
             {
                 return true;
             }
-            // The checklist result is a '|' separated list that is handed back to the registry
-            // before any lookup, so ResolveEntries only sees the chosen entries.
-            registry.SetExcludedEntries(text.Split(new char[] { '|' }));
 
             // The first table is read in 4096-byte blocks and the second in 256-byte blocks. If
             // the first fails, the second is never attempted.
@@ -180,25 +148,57 @@ namespace EcuReadSequences
                 return false;
             }
 
+            if (!ChooseEntries(registry, StringResources.StringTable.GetString(1832), StringResources.StringTable.GetString(1878)))
+            {
+                return true;
+            }
+            return AddSplitTableSequence(ref exchanges, registry, (string)fileName, StringResources.StringTable.GetString(64), 32768u, 4096u);
+        }
+
+        /// <summary>
+        /// Shows the registry's entries as a checklist and hands the chosen ones back to it.
+        /// Returns false when nothing was chosen.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool ChooseEntries(TableRegistry registry, string title, string prompt)
+        {
             bool splitColumns = false;
             uint[] checkedItems = null;
             string[] entryNames = registry.GetEntryNames(ref splitColumns, ref checkedItems);
-            uint[] columnWidths = splitColumns ? new uint[] { 70u, 30u } : new uint[] { 100u };
+            uint[] columnWidths;
+            // Column widths add up to 100 in both layouts: 70 and 30 for two columns, or 100 for
+            // one.
+            if (splitColumns)
+            {
+                columnWidths = new uint[2];
+                columnWidths[0] = 70u;
+                columnWidths[1] = 30u;
+            }
+            else
+            {
+                columnWidths = new uint[1];
+                columnWidths[0] = 100u;
+            }
+
             CoScriptUtilities coScriptUtilities = new CoScriptUtilitiesClass();
             string text = (string)((IScriptUtilities)coScriptUtilities).ShowCheckList(
-                StringResources.StringTable.GetString(1832),
-                StringResources.StringTable.GetString(1878),
+                title,
+                prompt,
                 columnWidths,
                 entryNames,
                 checkedItems,
                 true,
                 StringResources.StringTable.GetString(348));
+            // An empty or null selection means nothing was chosen. The generators count this as
+            // success with no sequences added, so exchanges stays unchanged.
             if (string.IsNullOrEmpty(text))
             {
-                return true;
+                return false;
             }
+            // The checklist result is a '|' separated list that is handed back to the registry
+            // before any lookup, so ResolveEntries only sees the chosen entries.
             registry.SetExcludedEntries(text.Split(new char[] { '|' }));
-            return AddSplitTableSequence(ref exchanges, registry, (string)fileName, StringResources.StringTable.GetString(64), 32768u, 4096u);
+            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
